@@ -18,6 +18,15 @@ using System.IO;
     public static class Discovery
     {
         static private DataTable _fkeys;
+
+        /// <summary>
+        /// Lists the SQL Servers on the network as server\instance names.
+        /// </summary>
+        public static string[] GetSqlDataSources()
+        {
+            DataTable sources = System.Data.Sql.SqlDataSourceEnumerator.Instance.GetDataSources();
+            return sources.Rows.Cast<DataRow>().Select(r => r["ServerName"] + (r["InstanceName"].ToString() == "" ? "" : "\\" + r["InstanceName"])).ToArray();
+        }
         #region Support Methods
 
         /// <summary>

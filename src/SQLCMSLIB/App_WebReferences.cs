@@ -1,6 +1,5 @@
 #pragma warning disable 1591
 
-namespace SQLCMSLIB {
     using System.Xml.Serialization;
     
     
@@ -462,6 +461,5 @@ namespace SQLCMSLIB {
             }
         }
     }
-}
 
 #pragma warning restore 1591
