@@ -5,29 +5,31 @@ using System.Web;
 /// </summary>
 public static class SessionObject
 {
-    static System.Web.SessionState.HttpSessionState Session { get { return HttpContext.Current.Session; } }
+    static System.Web.SessionState.HttpSessionState Session { get { return HttpContext.Current == null ? null : HttpContext.Current.Session; } }
+
+    static object Get(string Key) { return Session == null ? null : Session[Key]; }
 
     public static bool LoggedIn
     {
-        get { return Session["LoggedIn"] != null && (bool)Session["LoggedIn"]; }
+        get { return Get("LoggedIn") != null && (bool)Get("LoggedIn"); }
         set { Session["LoggedIn"] = value; }
     }
 
     public static CMSConfiguration.User User
     {
-        get { return (CMSConfiguration.User)Session["User"]; }
+        get { return (CMSConfiguration.User)Get("User"); }
         set { Session["User"] = value; }
     }
 
     public static string Language
     {
-        get { return (string)Session["Language"] ?? Settings.Language; }
+        get { return (string)Get("Language") ?? Settings.Language; }
         set { Session["Language"] = value; }
     }
 
     public static int LoginAttempts
     {
-        get { return Session["LoginAttempts"] == null ? 0 : (int)Session["LoginAttempts"]; }
+        get { return Get("LoginAttempts") == null ? 0 : (int)Get("LoginAttempts"); }
         set { Session["LoginAttempts"] = value; }
     }
 }
