@@ -315,6 +315,16 @@ partial class Session
             case "BREAK": breakLoop = true; return;
             case "BEGIN": case "COMMIT": case "ROLLBACK": case "CONTINUE": case "ELSE": case "END": return;
             case "CREATE": case "ALTER": case "DROP": Ddl(code, a, b, f); return;
+            case "DELETE" when t[a + 1].IsName && a + 2 < b && t[a + 2].Is("FROM"):
+                {   // DELETE alias FROM table alias WHERE ... as SQLite's DELETE FROM table AS alias WHERE ...
+                    int p = a + 3; ObjName(t, ref p);
+                    var toks = t.GetRange(a, b - a); toks.RemoveAt(1);
+                    if (p < b && t[p].IsName && !t[p].Is("WHERE")) toks.Insert(p - a - 1, new Tok { K = K.Word, T = "AS" });
+                    var tr = new Tr(toks) { VarType = n => f.V.TryGetValue(n, out var v) ? v.Type : null };
+                    Exec(tr.Run(0, toks.Count), tr, f);
+                    Tds.Done(W, f.InProc ? 0xFF : 0xFD, Tds.More | Tds.Count, rowcount, 0xC5);
+                    return;
+                }
             case "TRUNCATE":
                 {
                     var tr = NewTr(code, f);
@@ -326,7 +336,7 @@ partial class Session
                     var tr = NewTr(code, f);
                     var r = Exec(tr.Run(a, b), tr, f, k.Is("SELECT") ? VarHints(t, a, b, f) : null);
                     if (r != null) Emit(r, f);
-                    else Tds.Done(W, f.InProc ? 0xFF : 0xFD, Tds.More | Tds.Count, rowcount);
+                    else Tds.Done(W, f.InProc ? 0xFF : 0xFD, Tds.More | Tds.Count, rowcount, 0xC5);
                     return;
                 }
         }

@@ -144,9 +144,9 @@ static class Tds
     }
 
     public const int More = 1, Error = 2, Count = 0x10, Attn = 0x20;
-    public static void Done(Writer w, int token, int status, long rows)
+    public static void Done(Writer w, int token, int status, long rows, int cmd = 0xC1)
     {
-        w.U8(token); w.U16(status); w.U16(0xC1); w.I64(rows);
+        w.U8(token); w.U16(status); w.U16(cmd); w.I64(rows);
     }
 
     public static void Message(Writer w, int number, string msg, int cls, string proc = "")
