@@ -111,7 +111,7 @@ public class Global : System.Web.HttpApplication
                 if (_path.IndexOf("/subpages/") == -1)
                 {
                     int i = _path.IndexOf("custompages/") + 12;
-                    String _pagename = Request.RawUrl.Substring(i);
+                    String _pagename = HttpUtility.UrlDecode(Request.RawUrl.Substring(i));
                     _pagename = _pagename.Substring(0, _pagename.LastIndexOf("."));
 
                     CMSConfiguration.PagePermission _pagepermissions = CMSConfiguration.GetPagePermissions(_pagename, SessionObject.User.Roles);

@@ -53,7 +53,7 @@ public class _Default : Page
     var Styles = "";
     foreach (var e1 in lstFiles)
     {
-      var FileName = e1.FullName.ToLower();
+      var FileName = e1.Name.ToLower();
       FileName = FileName.Substring(FileName.LastIndexOf("\\") + 1);
       if (FileName.ToLower().EndsWith("css"))
       {
