@@ -199,8 +199,27 @@ static class Catalog
     }
 
     // (name, type, notnull, default, pk, identity) of a table's or view's columns.
-    static List<object[]> Columns(SqliteConnection c, string table) =>
-        Rows(c, "SELECT name, type, \"notnull\" OR pk, dflt_value, pk, type = 'INTEGER' AND pk = 1 FROM pragma_table_info(@p0)", table);
+    static List<object[]> Columns(SqliteConnection c, string table)
+    {
+        var cols = Rows(c, "SELECT name, type, \"notnull\" OR pk, dflt_value, pk, type = 'INTEGER' AND pk = 1 FROM pragma_table_info(@p0)", table);
+        var def = Definition(c, table, "V");
+        if (def == null) return cols;
+        // A view's column is NOT NULL where its base column is, unless it comes from the outer side of a join.
+        var t = Lex.Tokens(def); var outer = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+        for (int i = 1; i + 1 < t.Count; i++)
+            if (t[i].Is("JOIN") && (t[i - 1].Is("LEFT") || t[i - 1].Is("FULL") || (t[i - 1].Is("OUTER") && !t[i - 2].Is("RIGHT")))) { int p = i + 1; outer.Add(Session.ObjName(t, ref p)); }
+        using var cmd = c.CreateCommand();
+        cmd.CommandText = "SELECT * FROM " + Lex.QName(table) + " WHERE 0";
+        using var r = cmd.ExecuteReader();
+        var schema = r.GetSchemaTable();
+        for (int i = 0; i < cols.Count && i < schema.Rows.Count; i++)
+        {
+            var row = schema.Rows[i];
+            bool notNull = (row["AllowDBNull"] is bool b && !b) || (row["IsKey"] is bool k && k);
+            if (notNull && !outer.Contains(Convert.ToString(row["BaseTableName"]))) cols[i][2] = 1L;
+        }
+        return cols;
+    }
 
     static string Proper(SqliteConnection c, string name, out string type)
     {
