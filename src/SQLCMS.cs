@@ -1378,7 +1378,7 @@ public class SQLCMS : System.Web.Services.WebService
         	}
         	
         	if(whereclause.Length>("("+NL).Length)
-        		whereclause = whereclause.Substring(0, whereclause.Length - 7);
+        		whereclause = whereclause.Substring(0, whereclause.Length - 5 - NL.Length);
         	
         	whereclause+=NL+")";
         	
@@ -1597,7 +1597,7 @@ public class SQLCMS : System.Web.Services.WebService
                 ret += "[" + c.Name + "]," + Environment.NewLine;
 
         if (ret != "")
-            ret = ret.Substring(0, ret.Length - 3);
+            ret = ret.Substring(0, ret.Length - 1 - Environment.NewLine.Length);
 
         return (ret);
     }
@@ -1615,7 +1615,7 @@ public class SQLCMS : System.Web.Services.WebService
                 ret += SQLCONVERTER(c.Name, c.DataType) + "," + Environment.NewLine;
 
         if (ret != "")
-            ret = ret.Substring(0, ret.Length - 3);
+            ret = ret.Substring(0, ret.Length - 1 - Environment.NewLine.Length);
 
         return (ret);
     }
@@ -1664,7 +1664,7 @@ public class SQLCMS : System.Web.Services.WebService
 
 
         if (ret != "")
-            ret = ret.Substring(0, ret.Length - 3);
+            ret = ret.Substring(0, ret.Length - 1 - Environment.NewLine.Length);
 
         return (ret);
     }
@@ -1692,7 +1692,7 @@ public class SQLCMS : System.Web.Services.WebService
         }
 
         if (ret != "")
-            ret = ret.Substring(0, ret.Length - 3);
+            ret = ret.Substring(0, ret.Length - 1 - Environment.NewLine.Length);
 
         return (ret);
     }
@@ -1777,7 +1777,7 @@ public class SQLCMS : System.Web.Services.WebService
                 ret += "[" + c.Name + "] = " + SQLCONVERTER(c.Name, c.DataType) + "," + Environment.NewLine;
 
         if(ret.Length>3)
-            ret = ret.Substring(0, ret.Length - 3);
+            ret = ret.Substring(0, ret.Length - 1 - Environment.NewLine.Length);
 
         return (ret);
     }
@@ -1803,7 +1803,7 @@ public class SQLCMS : System.Web.Services.WebService
         }
 
         if (ret.Length > 3)
-            ret = ret.Substring(0, ret.Length - 3);
+            ret = ret.Substring(0, ret.Length - 1 - Environment.NewLine.Length);
 
         return (ret);
     }
