@@ -1094,13 +1094,13 @@ public sealed class Utility
                 case "html":
                 case "htm":
                     string st = s;
-                    int i = st.LastIndexOf("\\");
+                    int i = st.LastIndexOfAny(new char[] { '\\', '/' });
                     int j = st.LastIndexOf(".");
                     if (i > -1 && j > i)
                     {
                         st = st.Substring(i + 1, j - i - 1);
                         string path = s.Replace(ApplicationObject.WebDirectory, "");
-                        path = path.Replace("\\", "/");
+                        path = path.Replace("\\", "/").Replace("//", "/");
                         if (path.StartsWith("/"))
                         {
                             path = path.Substring(1);

@@ -234,8 +234,8 @@ public partial class publish : System.Web.UI.Page
                         {
 
                             Send("info", Trans.T("publish_customaction")+" "+pro.ProcName+" ("+LookupTable.ForeignTable+")");
-                            customActionsJSFile += "c=new CustomAction(\"" + pro.ProcName + "\",\"" + LookupTable.SourceParameter + "\",\"1\",\"" + LookupTable.ForeignTable + "\",\"" + LookupTable.LinkedColumn + "\");" + LS;
-                            customActionsJSFile += "o.put(\"" + SQLCMSDA.StripSchema(pro.ProcName) + " (" + LookupTable.LinkedColumn + "->" + LookupTable.SourceParameter + ")\",c);" + LS;
+                            customActionsJSFile += "c = new CustomAction(\"" + pro.ProcName + "\",\"" + LookupTable.SourceParameter + "\",\"1\",\"" + LookupTable.ForeignTable + "\",\"" + LookupTable.LinkedColumn + "\");" + LS;
+                            customActionsJSFile += "o.put(\"" + SQLCMSDA.StripSchema(pro.ProcName) + " (" + LookupTable.LinkedColumn + "->" + LookupTable.SourceParameter + ")\", c);" + LS;
                         }
                     }
                 }
