@@ -65,7 +65,7 @@ public class SQLCMS : System.Web.Services.WebService
             return new string[] { Trans.T("accessdenied") };
 
 
-        Table T = Discovery.GetTable(TableName);
+        View T = Discovery.GetView(TableName);
         string ret = "";
 
         foreach (Column c in T.Columns)
@@ -743,7 +743,7 @@ public class SQLCMS : System.Web.Services.WebService
 
         // salt placeholder, set to the deployment's own value
         System.Security.Cryptography.PasswordDeriveBytes pdb = new System.Security.Cryptography.PasswordDeriveBytes(Password,
-           new byte[] { 0x00, 0x01, 0x02, 0x03, 0x04, 0x05, 0x06, 0x07, 0x08, 0x09, 0x0a, 0x0b, 0x0c });
+           System.Text.Encoding.ASCII.GetBytes("SALT_PLACEHOLDER"));
 
         byte[] encryptedData = Encrypt(clearBytes, pdb.GetBytes(32), pdb.GetBytes(16));
 

@@ -68,7 +68,7 @@ public partial class publish : System.Web.UI.Page
                 {
                     try
                     {
-                        string proc = filename.Replace(".sql","").Substring(filename.LastIndexOf("\\")+1).Replace("CMS_",Settings.ProcedurePrefix);
+                        string proc = filename.Replace(".sql","").Substring(filename.LastIndexOfAny(new char[] { '\\', '/' })+1).Replace("CMS_",Settings.ProcedurePrefix);
                         Send("info", proc);
                         SqlCommand dropcommand = new SqlCommand("DROP PROCEDURE " + Discovery.EnclosedString(proc), connection);
                         dropcommand.CommandTimeout = Settings.SQLServerCommandTimeOut;
