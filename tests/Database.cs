@@ -36,6 +36,7 @@ public class Database : IDisposable
 
         ApplicationObject.WebDirectory = Dir;
         CMSConfiguration.GlobalCache = HttpRuntime.Cache;
+        ApplicationObject.ApplicationReference = (HttpApplicationState)Activator.CreateInstance(typeof(HttpApplicationState), true);
         var doc = new XmlDocument();
         doc.Load(Path.Combine(Dir, "XML", "DefaultSiteConfig.xml"));
         Settings.DocSettings = doc;
@@ -54,6 +55,7 @@ public class Database : IDisposable
     {
         process.Kill();
         process.WaitForExit();
+        Directory.Delete(Path.GetDirectoryName(Dir), true);
     }
 
     static int FreePort()

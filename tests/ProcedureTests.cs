@@ -77,22 +77,22 @@ public class ProcedureTests : IClassFixture<Database>
             access.CreateUpdateProc(CMSConfiguration.GetTableConfiguration(name));
             access.CreateInsertProc(CMSConfiguration.GetTableConfiguration(name));
         }
-        SQLCMSDA.UpdateRecord("dbo.Products", "2", new[] { "ProductName", "UnitsInStock" }, new[] { "Chang Tea", "99" });
+        var written = new DateTime(2025, 1, 2, 3, 4, 5);
+        string ms = ((long)written.UnixTicks()).ToString();
+        string[] columns = { "ProductName", "CategoryID", "UnitPrice", "UnitsInStock", "Weight", "Discontinued", "Added", "Code", "Picture" };
+        SQLCMSDA.UpdateRecord("dbo.Products", "2", columns, new[] { "Chang Tea", "1", "19", "99", "", "false", ms, "", "" });
         DataTable rows = Query("SELECT ProductID, ProductName, UnitsInStock FROM Products WHERE ProductName LIKE 'Chang%' OR UnitsInStock = 99");
         Assert.Equal(2, rows.Rows.Count == 1 ? Convert.ToInt32(rows.Rows[0]["ProductID"]) : -1);
         Assert.Equal("Chang Tea", rows.Rows[0]["ProductName"]);
 
-        var written = new DateTime(2025, 1, 2, 3, 4, 5);
-        long ms = (long)written.UnixTicks();
-        SQLCMSDA.InsertRecord("dbo.Products", new[] { "ProductName", "CategoryID", "UnitsInStock", "Discontinued", "Added", "UnitPrice" },
-            new[] { "Inserted", "3", "5", "true", ms.ToString(), "" });
+        SQLCMSDA.InsertRecord("dbo.Products", columns, new[] { "Inserted", "3", "", "5", "", "true", ms, "", "" });
         DataRow row = Query("SELECT CategoryID, Discontinued, Added, UnitPrice FROM Products WHERE ProductName = 'Inserted'").Rows[0];
         Assert.Equal(3, Convert.ToInt32(row["CategoryID"]));
         Assert.Equal(true, row["Discontinued"]);
         Assert.Equal(written, (DateTime)row["Added"]);
         Assert.Equal(DBNull.Value, row["UnitPrice"]);
 
-        SQLCMSDA.UpdateRecordNoKey("dbo.Notes", "MT.[Author] = 'alice'", new[] { "Body" }, new[] { "Changed" });
+        SQLCMSDA.UpdateRecordNoKey("dbo.Notes", "MT.[Author] = 'alice'", new[] { "Author", "Body", "Rating", "Written" }, new[] { "alice", "Changed", "1.5", ms });
         Assert.Equal("Changed", Query("SELECT Body FROM Notes WHERE Author = 'alice'").Rows[0][0]);
     }
 

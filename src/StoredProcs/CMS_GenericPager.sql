@@ -12,12 +12,11 @@ BEGIN
     -- One page of rows of @Tables (the main table aliased MT), then a row with TotalRows.
     -- Table, field and sort names and the filter are the CMS's own text; the page bounds go in as parameters.
     SET NOCOUNT ON;
-    DECLARE @Where nvarchar(max), @OrderBy nvarchar(max), @First int, @Last int, @TotalRows int, @sql nvarchar(max);
+    DECLARE @Where nvarchar(max), @OrderBy nvarchar(max), @Skip int, @TotalRows int, @sql nvarchar(max);
 
     IF @PageNumber IS NULL OR @PageNumber < 1 SET @PageNumber = 1;
     IF @PageSize IS NULL OR @PageSize < 1 SET @PageSize = 10;
-    SET @First = (@PageNumber - 1) * @PageSize + 1;
-    SET @Last = @PageNumber * @PageSize;
+    SET @Skip = (@PageNumber - 1) * @PageSize;
 
     SET @Where = N'';
     IF LEN(ISNULL(@Filter, N'')) > 0 SET @Where = N' WHERE ' + @Filter;
@@ -31,9 +30,9 @@ BEGIN
             SET @OrderBy = N'(SELECT NULL)';
     END
 
-    SET @sql = N'SELECT * FROM (SELECT ' + @Fields + N', ROW_NUMBER() OVER (ORDER BY ' + @OrderBy + N') AS RowNumber FROM ' + @Tables + @Where
-        + N') AS PageRows WHERE RowNumber BETWEEN @First AND @Last ORDER BY RowNumber';
-    EXEC sp_executesql @sql, N'@First int, @Last int', @First = @First, @Last = @Last;
+    SET @sql = N'SELECT ' + @Fields + N' FROM ' + @Tables + @Where + N' ORDER BY ' + @OrderBy
+        + N' OFFSET @Skip ROWS FETCH NEXT @PageSize ROWS ONLY';
+    EXEC sp_executesql @sql, N'@Skip int, @PageSize int', @Skip = @Skip, @PageSize = @PageSize;
 
     SET @sql = N'SELECT @Total = COUNT(*) FROM ' + @Tables + @Where;
     EXEC sp_executesql @sql, N'@Total int OUTPUT', @Total = @TotalRows OUTPUT;

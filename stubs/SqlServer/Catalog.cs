@@ -28,6 +28,12 @@ static class Catalog
         "\"sys_SCHEMAS\" AS SELECT 1 AS schema_id, 'dbo' AS name",
     };
 
+    // Dates kept as text compare as dates, whatever their text's form.
+    static string DateKey(string s)
+    {
+        try { return Conv.Date(s).ToString("yyyy-MM-dd HH:mm:ss.fffffff", Inv); } catch (SqlError) { return s; }
+    }
+
     public static void Setup(SqliteConnection c, string db)
     {
         Functions(c, db);
@@ -43,6 +49,7 @@ static class Catalog
 
     static void Functions(SqliteConnection c, string db)
     {
+        c.CreateCollation("SSDATE", (x, y) => DateKey(x).CompareTo(DateKey(y)));
         c.CreateFunction("getdate", () => DateTime.Now.ToString(Conv.DateFormat, Inv), false);
         c.CreateFunction("newid", () => Guid.NewGuid().ToString().ToUpperInvariant(), false);
         c.CreateFunction("db_name", () => db, true);
@@ -424,6 +431,7 @@ partial class Session
             col += idents.Contains(k.T) ? "INTEGER PRIMARY KEY AUTOINCREMENT " : Lex.QName(type) + " ";
             col += Constraints(rest, 0, rest.Count);
             if (Types.Family(type).f is 's' or 'g') col += " COLLATE NOCASE";
+            if (Types.Family(type).f == 't') col += " COLLATE SSDATE";
             parts.Add(col);
         }
         Sql("CREATE TABLE " + Lex.QName(name) + " (" + string.Join(", ", parts) + ")");

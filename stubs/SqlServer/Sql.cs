@@ -242,6 +242,15 @@ class Tr
                         if (i + 1 < b && t[i + 1].Is("PERCENT")) i++;
                         continue;
                     }
+                    if (k.Is("OFFSET"))
+                    {
+                        int r = i + 1, e = 0;
+                        while (r < b && !t[r].Is("ROWS") && !t[r].Is("ROW")) r++;
+                        for (e = r + 3; e < b && !t[e].Is("ROWS") && !t[e].Is("ROW"); e++) { }
+                        o.Append("LIMIT ").Append(Run(r + 3, e)).Append(" OFFSET ").Append(Run(i + 1, r));
+                        i = e + 1;
+                        break;
+                    }
                     if (k.Is("WITH") && call && t[i + 2].Is("NOLOCK")) { i = Lex.Close(t, i + 1, b); continue; }
                     if (k.Is("COLLATE")) { i++; continue; }
                     if (k.Is("CURRENT_TIMESTAMP")) { o.Append("getdate()"); break; }
