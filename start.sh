@@ -21,7 +21,7 @@ SQL_DLL="$(ls "$ROOT"/stubs/SqlServer/bin/SqlServer.dll "$ROOT"/stubs/SqlServer/
 dotnet "$SQL_DLL" --port "$SQL_PORT" --data "$RUN_DIR/data" \
   --user "$SQL_USER" --password "$SQL_PASSWORD" "sample=$ROOT/stubs/SqlServer/sample.sql" > "$RUN_DIR/sqlserver.log" 2>&1 &
 PIDS+=($!)
-python3 -m aiosmtpd -n -l "127.0.0.1:$SMTP_PORT" -c aiosmtpd.handlers.Mailbox "$RUN_DIR/mail" > "$RUN_DIR/smtp.log" 2>&1 &
+/usr/bin/python3 -m aiosmtpd -n -l "127.0.0.1:$SMTP_PORT" -c aiosmtpd.handlers.Mailbox "$RUN_DIR/mail" > "$RUN_DIR/smtp.log" 2>&1 &
 PIDS+=($!)
 fastcgi-mono-server4 --applications=/:"$SITE_DIR" --socket=tcp:127.0.0.1:$FCGI_PORT > "$RUN_DIR/fastcgi.log" 2>&1 &
 PIDS+=($!)
@@ -55,7 +55,7 @@ nginx -c "$RUN_DIR/nginx/nginx.conf" &
 PIDS+=($!)
 
 for i in $(seq 1 100); do
-  grep -q listening "$RUN_DIR/sqlserver.log" 2>/dev/null && (exec 3<>/dev/tcp/127.0.0.1/$PORT) 2>/dev/null && break
+  grep -q listening "$RUN_DIR/sqlserver.log" 2>/dev/null && (exec 3<>/dev/tcp/127.0.0.1/$SMTP_PORT) 2>/dev/null && (exec 3<>/dev/tcp/127.0.0.1/$PORT) 2>/dev/null && break
   sleep 0.2
 done
 echo "SQLCMS is at http://127.0.0.1:$PORT/ (SQL Server stand-in on port $SQL_PORT, mail on port $SMTP_PORT, mail kept in $RUN_DIR/mail)"
