@@ -10,7 +10,7 @@ SITE_DIR="${SITE_DIR:-$ROOT/src}"
 RUN_DIR="${RUN_DIR:-$ROOT/.run}"
 SQL_USER="${SQL_USER:-sa}"; SQL_PASSWORD="${SQL_PASSWORD:-Sample#2026}"
 export MONO_IOMAP=all
-mkdir -p "$RUN_DIR/data" "$RUN_DIR/mail" "$RUN_DIR/nginx"
+mkdir -p "$RUN_DIR/data" "$RUN_DIR/mail/tmp" "$RUN_DIR/mail/new" "$RUN_DIR/mail/cur" "$RUN_DIR/nginx"
 [ "$NO_BUILD" = 1 ] || dotnet build "$ROOT/SQLCMS.sln" -v q -nologo
 
 PIDS=()
