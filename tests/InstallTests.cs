@@ -1,3 +1,6 @@
+using System.IO;
+using System.Linq;
+using System.Net;
 using Xunit;
 
 public class InstallTests
@@ -9,9 +12,66 @@ public class InstallTests
         {
             var browser = new Browser(site);
             var login = browser.Get("Login.aspx");
-            Assert.Equal(System.Net.HttpStatusCode.Found, login.StatusCode);
+            Assert.Equal(HttpStatusCode.Found, login.StatusCode);
             Assert.EndsWith("/install.aspx", login.Headers.Location.ToString());
             Assert.Contains("<option value=\"English\"", browser.Page("install.aspx"));
+
+            string[] errors = Installer.SaveSettings1(browser, site, ProjectName: "", ExcludeTables: "([bad");
+            Assert.Contains(Trans("enternamecms"), errors);
+            Assert.Contains(Trans("regextables"), errors);
+        }
+    }
+
+    static string Trans(string token)
+    {
+        var doc = new System.Xml.XmlDocument();
+        doc.Load(Path.Combine(Site.Root, "src", "XML", "Translations.xml"));
+        return doc.SelectSingleNode("//TranslationSet[@Name='English']/Translation[@Token='" + token + "']").InnerText;
+    }
+
+    [Fact]
+    public void InstallWithBuiltInAdminThenLogIn()
+    {
+        using (var site = new Site())
+        {
+            Installer.Install(site);
+            Assert.True(File.Exists(Path.Combine(site.Dir, "XML", "SetupLog.txt")));
+            string tables = File.ReadAllText(Path.Combine(site.Dir, "XML", "TableConfiguration.config"));
+            Assert.Contains("<TableName>dbo.Products</TableName>", tables);
+            Assert.Contains("<TableName>dbo.Notes</TableName>", tables);
+            using (var con = new System.Data.SqlClient.SqlConnection(site.ConnectionString()))
+            {
+                con.Open();
+                var procs = new System.Data.SqlClient.SqlCommand("SELECT ROUTINE_NAME FROM INFORMATION_SCHEMA.ROUTINES", con).ExecuteReader();
+                var names = Enumerable.Range(0, 100).TakeWhile(i => procs.Read()).Select(i => procs.GetString(0)).ToList();
+                Assert.Contains("CMS_GenericPager", names);
+                Assert.Contains("CMS_ProductsUpdate", names);
+            }
+
+            var browser = new Browser(site);
+            Assert.True(Installer.Login(browser, "admin", "admin1"));
+            Assert.Equal(HttpStatusCode.OK, browser.Get("default.aspx").StatusCode);
+            Assert.Contains(Trans("already_installed"), new Browser(site).Page("install.aspx"));
+
+            var stranger = new Browser(site);
+            for (int i = 0; i < 3; i++) Assert.False(Installer.Login(stranger, "admin", "wrong"));
+            Assert.False(Installer.Login(stranger, "admin", "admin1"));
+
+            Assert.StartsWith(Trans("email_passwordsent").Substring(0, 10), (string)new Browser(site).Call("LoginServer.asmx", "SendPassword", new { Username = "admin" }));
+            Assert.Contains(site.Mails(), m => m.Contains("admin1"));
+        }
+    }
+
+    [Fact]
+    public void InstallWithDatabaseUsers()
+    {
+        using (var site = new Site())
+        {
+            Installer.Install(site, DatabaseUsers: true);
+            var browser = new Browser(site);
+            Assert.False(Installer.Login(browser, "alice", "wrong"));
+            Assert.True(Installer.Login(browser, "alice", "secret"));
+            Assert.Equal(HttpStatusCode.OK, browser.Get("Admin/admin.aspx").StatusCode);
         }
     }
 }

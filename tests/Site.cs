@@ -67,6 +67,7 @@ public class Site : IDisposable
     {
         Process.Start("kill", "-TERM -- -" + process.Id).WaitForExit();
         process.WaitForExit(20000);
+        Directory.Delete(Path.GetDirectoryName(Dir), true);
     }
 
     static int FreePort()
@@ -125,6 +126,11 @@ public class Browser
         return Get(path).Content.ReadAsStringAsync().Result;
     }
 
+    public static string[] Strings(object list)
+    {
+        return ((System.Collections.IEnumerable)list).Cast<object>().Select(o => o == null ? null : o.ToString()).ToArray();
+    }
+
     /// <summary>Calls a [ScriptService] web method and returns what it answers ("d").</summary>
     public dynamic Call(string service, string method, object args = null)
     {
@@ -133,5 +139,48 @@ public class Browser
         string text = response.Content.ReadAsStringAsync().Result;
         if (!response.IsSuccessStatusCode) throw new Exception(method + ": " + response.StatusCode + " " + text);
         return Json.Deserialize<Dictionary<string, object>>(text)["d"];
+    }
+}
+
+/// <summary>
+/// The install wizard's calls, as install.aspx makes them.
+/// </summary>
+public static class Installer
+{
+    public static string[] SaveSettings1(Browser browser, Site site, string ProjectName = "Sample CMS", string ExcludeTables = "")
+    {
+        return Browser.Strings(browser.Call("SQLCMS.asmx", "SaveSettings1", new
+        {
+            ProjectName, Language = "English", DateFormat = "MMM dd yyyy", TimeZoneOffset = "0", Currency = "$", StoredProcPrefix = "CMS_",
+            SMTPServer = "127.0.0.1", SMTPPort = site.SmtpPort.ToString(), SMTPUsername = "", SMTPPassword = "", EmailAddress = "admin@example.com",
+            ConnectMode = 0, ServerType = "MSSQL", SQLServer = "127.0.0.1," + site.SqlPort, AuthenticationMode = "SQL", SQLUsername = "sa",
+            SQLPassword = "Sample#2026", SQLDatabaseName = "sample", SQLConnectionString = "", ExcludeTables, ExcludeViews = "", ExcludeProcs = "",
+        }));
+    }
+
+    /// <summary>Installs on the sample database, with a built-in admin or with the sample's users and roles, and publishes.</summary>
+    public static string Install(Site site, bool DatabaseUsers = false)
+    {
+        var browser = new Browser(site);
+        browser.Page("install.aspx");
+        string[] saved = SaveSettings1(browser, site);
+        if ((string)saved[0] != "OK") throw new System.Exception(string.Join("; ", saved));
+        saved = Browser.Strings(DatabaseUsers
+            ? browser.Call("SQLCMS.asmx", "SaveSettings2", new { UserMode = 1, UsernameLogin = "", PasswordLogin = "", UserTable = "dbo.Users", UserIDColumn = "UserID",
+                UsernameColumn = "UserName", PasswordColumn = "Password", RoleTable = "dbo.Roles", RoleIDColumn = "RoleID", RoleNameColumn = "RoleName",
+                SecurityMode = 1, UsergroupIDColumn = "-1", RoleMapTable = "dbo.UserRoles", RoleMapUserIDColumn = "UserID", RoleMapRoleIDColumn = "RoleID" })
+            : browser.Call("SQLCMS.asmx", "SaveSettings2", new { UserMode = 0, UsernameLogin = "admin", PasswordLogin = "admin1", UserTable = "-1", UserIDColumn = "-1",
+                UsernameColumn = "-1", PasswordColumn = "-1", RoleTable = "-1", RoleIDColumn = "-1", RoleNameColumn = "-1",
+                SecurityMode = 0, UsergroupIDColumn = "-1", RoleMapTable = "-1", RoleMapUserIDColumn = "-1", RoleMapRoleIDColumn = "-1" }));
+        if ((string)saved[0] != "OK") throw new System.Exception(string.Join("; ", saved));
+        return browser.Page("publish.aspx");
+    }
+
+    /// <summary>Logs in through the login service; true when the user is let in.</summary>
+    public static bool Login(Browser browser, string Username, string Password)
+    {
+        browser.Page("Login.aspx");
+        var answer = browser.Call("LoginServer.asmx", "CheckLogin", new { Username, Password, Language = "English" });
+        return answer["Response"] is bool && (bool)answer["Response"];
     }
 }
