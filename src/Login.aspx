@@ -7,7 +7,7 @@
 <link href="css/install.css" type="text/css" rel="stylesheet">
 <script src="JS/login.js"></script>
 </head>
-<body>
+<body class="login">
 <script><%= Utility.TranslationsJS %></script>
 <h1><%: Settings.ProjectName %></h1>
 <ul class="tabs">

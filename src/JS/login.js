@@ -42,7 +42,7 @@ var LOGIN = {
     sendPassword: function () {
         LOGIN.message(Translations.JS_wait, true, 'forgotMessage');
         LOGIN.call('SendPassword', { Username: GEID('txtForgotUsername').value }, function (text) {
-            LOGIN.message(text, false, 'forgotMessage');
+            LOGIN.message(text, true, 'forgotMessage');
         });
     },
 
