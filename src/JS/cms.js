@@ -104,7 +104,7 @@ function DrawMenu() {
   s += "<h3>" + he(T("JS_panelsets")) + "</h3><ul>" + items + "<li><a class=\"cmd\" onclick=\"SavePanelSetPrompt()\">" + he(T("JS_savepanelset")) + "</a></li></ul>";
   items = "";
   htCustomActions.each(function (k) {
-    items += "<li>" + he(k) + " <a class=\"del\" title=\"" + he(T("JS_delete")) + "\" onclick=\"DeleteAction('" + ja(k) + "')\">&#215;</a></li>";
+    items += "<li class=\"ca\">" + he(k) + " <a class=\"del\" title=\"" + he(T("JS_delete")) + "\" onclick=\"DeleteAction('" + ja(k) + "')\">&#215;</a></li>";
   });
   s += "<h3>" + he(T("JS_customactions")) + "</h3><ul>" + items + "<li><a class=\"cmd\" onclick=\"NewActionForm()\">" + he(T("JS_newaction")) + "</a></li></ul>";
   var st = STYLELIST.split(",");
