@@ -44,6 +44,7 @@ http {
     location / {
       index default.aspx;
       fastcgi_pass 127.0.0.1:$FCGI_PORT;
+      fastcgi_buffering off;
       include /etc/nginx/fastcgi_params;
       fastcgi_param PATH_INFO "";
       fastcgi_param SCRIPT_FILENAME \$document_root\$fastcgi_script_name;
