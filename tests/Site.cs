@@ -131,6 +131,11 @@ public class Browser
         return ((System.Collections.IEnumerable)list).Cast<object>().Select(o => o == null ? null : o.ToString()).ToArray();
     }
 
+    public string Post(string path, HttpContent content)
+    {
+        return client.PostAsync(url + path, content).Result.Content.ReadAsStringAsync().Result;
+    }
+
     /// <summary>Calls a [ScriptService] web method and returns what it answers ("d").</summary>
     public dynamic Call(string service, string method, object args = null)
     {
