@@ -8,7 +8,7 @@ using System.Web.UI.HtmlControls;
 
 public class Admin_AdminSystem : System.Web.UI.MasterPage
 {
-    protected void Page_Load(object sender, EventArgs e)
+    protected void Page_Init(object sender, EventArgs e)
     {
         if (SessionObject.LoggedIn == false || SessionObject.User.IsAdmin == false)
         {

@@ -1283,8 +1283,11 @@ public class AdminServer : WSBase {
         if (Settings.SMTPServer != SMTPServer || Settings.SMTPPort != SMTPPort || Settings.SMTPUsername != SMTPUsername || Settings.SMTPPassword != SMTPPassword) {
             if (SMTPServer != "") {
                 string errorMsg = "";
-                Mailer.SendHTMLEmail(Settings.AdminEmail, Settings.AdminEmail, Trans.T("email_testmessage"), Trans.T("email_testsubject"), out errorMsg);
+                string[] _smtp = new string[] { Settings.SMTPServer, Settings.SMTPPort, Settings.SMTPUsername, Settings.SMTPPassword };
+                Settings.SMTPServer = SMTPServer; Settings.SMTPPort = SMTPPort; Settings.SMTPUsername = SMTPUsername; Settings.SMTPPassword = SMTPPassword;
+                Mailer.SendHTMLEmail(AdminEmail, AdminEmail, Trans.T("email_testmessage"), Trans.T("email_testsubject"), out errorMsg);
                 if (errorMsg != "") {
+                    Settings.SMTPServer = _smtp[0]; Settings.SMTPPort = _smtp[1]; Settings.SMTPUsername = _smtp[2]; Settings.SMTPPassword = _smtp[3];
                     return Trans.T("email_smtperror").Replace("[ERROR]",errorMsg);
                 }
             } else {

@@ -1,5 +1,7 @@
 <%@ Page Language="C#" Inherits="admin_script" ContentType="text/javascript" EnableViewState="false" %>
-/* The administration screens: calls to AdminServer.asmx and the handlers that its HTML names. */
+/* The administration screens: calls to AdminServer.asmx and the handlers that its HTML names.
+   The page parser passes the text of a script element through as it is, hence the element in comments. */
+/*<script type="text/javascript">*/
 var ADM = { type: '', name: '', stype: '', sname: '', target: '', drag: null, moved: {}, role: '', user: '', lang: '', roles: [] };
 
 /* Helpers */
@@ -97,9 +99,9 @@ function GetObjects() {
 }
 
 function ObjectArgs() {
-  var n = { table: 'TableName', view: 'ViewName', procedure: 'ProcName' }[ADM.type], a = {};
+  var n = { table: 'TableName', view: 'ViewName', procedure: 'ProcName' }[ADM.type], a = {}, c = GEID('txtColor');
   a[n] = ADM.name;
-  a.TableColor = val('txtColor');
+  a.TableColor = c.changed ? c.value : c.getAttribute('value');
   a.DisplayName = val('txtDisplayName');
   a.InMenu = chk('chkInMenu');
   return a;
@@ -114,6 +116,8 @@ function ManageObject(type, name) {
     var h = r[1] + '<div class="Section">' + r[2] + '</div><div class="Section">' + r[3] + '</div>';
     if (r[4]) { h += '<div class="Section">' + r[4] + '</div>'; }
     setHTML('ObjectConfig', h);
+    var c = GEID('txtColor');
+    if (c) { c.oninput = function () { c.changed = true; }; }
     Draggable('tblColumns');
     Draggable('tblParameters');
     var cells = document.querySelectorAll('#ObjectList td');
@@ -158,12 +162,11 @@ function Draggable(id) {
   }
 }
 
-/* The rows of a column or parameter table, in their order on the screen: their indexes, and the new
-   order to send (one empty entry when the rows were not moved). */
+/* The indexes of the rows of a column or parameter table, in their order on the screen. */
 function Rows(id) {
   var t = GEID(id), ind = [];
   for (var i = 1; i < t.rows.length; i++) { ind.push(t.rows[i].id.split('_')[1]); }
-  return { ind: ind, order: ADM.moved[id] ? ind.slice() : [''] };
+  return ind;
 }
 
 function Collect(ind, prefix, checkbox) {
@@ -172,36 +175,55 @@ function Collect(ind, prefix, checkbox) {
   return a;
 }
 
+/* Hands on the new order of the rows as indexes into the object's columns or parameters in the order
+   the configuration keeps them (GetColumns and GetChildObjects list them so), or one empty entry when
+   the rows were not moved. */
+function NewOrder(id, names, send) {
+  if (!ADM.moved[id]) { send(['']); return; }
+  var done = function (list) { send(names.map(function (n) { return String(list.indexOf(n)); })); };
+  if (ADM.type == 'procedure') {
+    WS('GetChildObjects', { ObjectName: 'proc|' + ADM.name }, function (l) { done(l.map(function (s) { return s.split('|')[0]; })); });
+  } else {
+    WS('GetColumns', { ObjectName: ADM.name }, done);
+  }
+}
+
 function ColumnsSaved(id) {
   return function (s) { Msg(s); ADM.moved[id] = false; ManageObject(ADM.type, ADM.name); };
 }
 
 function SaveColumnSettings() {
-  var r = Rows('tblColumns');
-  WS('ColumnsUpdate', {
-    TableName: ADM.name, ColumnNames: Collect(r.ind, 'txtColumnName_'), DisplayAs: Collect(r.ind, 'txtDisplayAs_'),
-    IncludeDisplay: Collect(r.ind, 'chkIncludeDisplay_', 1), IncludeDetail: Collect(r.ind, 'chkIncludeDetail_', 1),
-    Validate: Collect(r.ind, 'chkValidate_', 1), DisplayMethod: Collect(r.ind, 'txtDisplayMethod_'),
-    EditMethod: Collect(r.ind, 'txtEditMethod_'), SearchMethod: Collect(r.ind, 'txtSearchMethod_'), NewOrder: r.order
-  }, ColumnsSaved('tblColumns'));
+  var r = Rows('tblColumns'), names = Collect(r, 'txtColumnName_');
+  NewOrder('tblColumns', names, function (order) {
+    WS('ColumnsUpdate', {
+      TableName: ADM.name, ColumnNames: names, DisplayAs: Collect(r, 'txtDisplayAs_'),
+      IncludeDisplay: Collect(r, 'chkIncludeDisplay_', 1), IncludeDetail: Collect(r, 'chkIncludeDetail_', 1),
+      Validate: Collect(r, 'chkValidate_', 1), DisplayMethod: Collect(r, 'txtDisplayMethod_'),
+      EditMethod: Collect(r, 'txtEditMethod_'), SearchMethod: Collect(r, 'txtSearchMethod_'), NewOrder: order
+    }, ColumnsSaved('tblColumns'));
+  });
 }
 
 function SaveViewColumnSettings() {
-  var r = Rows('tblColumns');
-  WS('ColumnsUpdateView', {
-    ViewName: ADM.name, ColumnNames: Collect(r.ind, 'txtColumnName_'), DisplayAs: Collect(r.ind, 'txtDisplayAs_'),
-    IncludeDisplay: Collect(r.ind, 'chkIncludeDisplay_', 1), IncludeDetail: Collect(r.ind, 'chkIncludeDetail_', 1),
-    DisplayMethod: Collect(r.ind, 'txtDisplayMethod_'), SearchMethod: Collect(r.ind, 'txtSearchMethod_'), NewOrder: r.order
-  }, ColumnsSaved('tblColumns'));
+  var r = Rows('tblColumns'), names = Collect(r, 'txtColumnName_');
+  NewOrder('tblColumns', names, function (order) {
+    WS('ColumnsUpdateView', {
+      ViewName: ADM.name, ColumnNames: names, DisplayAs: Collect(r, 'txtDisplayAs_'),
+      IncludeDisplay: Collect(r, 'chkIncludeDisplay_', 1), IncludeDetail: Collect(r, 'chkIncludeDetail_', 1),
+      DisplayMethod: Collect(r, 'txtDisplayMethod_'), SearchMethod: Collect(r, 'txtSearchMethod_'), NewOrder: order
+    }, ColumnsSaved('tblColumns'));
+  });
 }
 
 function SaveParameterSettings() {
-  var r = Rows('tblParameters');
-  WS('ParametersUpdate', {
-    ProcName: ADM.name, ParamNames: Collect(r.ind, 'txtParamName_'), DisplayAs: Collect(r.ind, 'txtDisplayAs_'),
-    IncludeDisplay: Collect(r.ind, 'chkIncludeDisplay_', 1), Validate: Collect(r.ind, 'chkValidate_', 1),
-    ExecuteMethod: Collect(r.ind, 'txtEditMethod_'), NewOrder: r.order
-  }, ColumnsSaved('tblParameters'));
+  var r = Rows('tblParameters'), names = Collect(r, 'txtParamName_');
+  NewOrder('tblParameters', names, function (order) {
+    WS('ParametersUpdate', {
+      ProcName: ADM.name, ParamNames: names, DisplayAs: Collect(r, 'txtDisplayAs_'),
+      IncludeDisplay: Collect(r, 'chkIncludeDisplay_', 1), Validate: Collect(r, 'chkValidate_', 1),
+      ExecuteMethod: Collect(r, 'txtEditMethod_'), NewOrder: order
+    }, ColumnsSaved('tblParameters'));
+  });
 }
 
 /* The methods that fit a column's data type; a click on one puts its expression into the column's field. */
@@ -269,6 +291,7 @@ function RescanObject(type, name) {
 function RescanDatabase() {
   Msg(T('rescanning'));
   WS('Rescan', {}, function (r) {
+    GEID('AdminMessage').style.display = 'none';
     if (r.length > 1) { Dlg(T('rescandatabase'), r[1]); GetObjects(); } else { Msg(r[0]); }
   });
 }
@@ -576,3 +599,4 @@ function ReportingSet(r) {
   GEID('chkActive').checked = false;
   Msg(T('reportingneedssmtp'), true);
 }
+/*</script>*/
