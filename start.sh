@@ -17,9 +17,12 @@ PIDS=()
 stop() { trap - EXIT INT TERM; for p in "${PIDS[@]}"; do kill "$p" 2>/dev/null || true; done; wait 2>/dev/null; exit 0; }
 trap stop EXIT INT TERM
 
+# The sample database is made on the first start only, so that an installed site keeps its data.
+SAMPLE=("sample=$ROOT/stubs/SqlServer/sample.sql")
+[ -f "$RUN_DIR/data/sample.db" ] && SAMPLE=()
 SQL_DLL="$(ls "$ROOT"/stubs/SqlServer/bin/SqlServer.dll "$ROOT"/stubs/SqlServer/bin/*/*/SqlServer.dll 2>/dev/null | head -1)"
 dotnet "$SQL_DLL" --port "$SQL_PORT" --data "$RUN_DIR/data" \
-  --user "$SQL_USER" --password "$SQL_PASSWORD" "sample=$ROOT/stubs/SqlServer/sample.sql" > "$RUN_DIR/sqlserver.log" 2>&1 &
+  --user "$SQL_USER" --password "$SQL_PASSWORD" "${SAMPLE[@]}" > "$RUN_DIR/sqlserver.log" 2>&1 &
 PIDS+=($!)
 /usr/bin/python3 -m aiosmtpd -n -l "127.0.0.1:$SMTP_PORT" -c aiosmtpd.handlers.Mailbox "$RUN_DIR/mail" > "$RUN_DIR/smtp.log" 2>&1 &
 PIDS+=($!)
