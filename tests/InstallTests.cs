@@ -17,16 +17,16 @@ public class InstallTests
             Assert.Contains("<option value=\"English\"", browser.Page("install.aspx"));
 
             string[] errors = Installer.SaveSettings1(browser, site, ProjectName: "", ExcludeTables: "([bad");
-            Assert.Contains(Trans("enternamecms"), errors);
-            Assert.Contains(Trans("regextables"), errors);
+            Assert.Contains(Installer.Text("enternamecms"), errors);
+            Assert.Contains(Installer.Text("regextables"), errors);
         }
     }
 
-    static string Trans(string token)
+    static string[] Procedures(Site site)
     {
-        var doc = new System.Xml.XmlDocument();
-        doc.Load(Path.Combine(Site.Root, "src", "XML", "Translations.xml"));
-        return doc.SelectSingleNode("//TranslationSet[@Name='English']/Translation[@Token='" + token + "']").InnerText;
+        var names = new System.Data.DataTable();
+        new System.Data.SqlClient.SqlDataAdapter("SELECT ROUTINE_NAME FROM INFORMATION_SCHEMA.ROUTINES", site.ConnectionString()).Fill(names);
+        return names.Rows.Cast<System.Data.DataRow>().Select(r => (string)r[0]).ToArray();
     }
 
     [Fact]
@@ -39,25 +39,19 @@ public class InstallTests
             string tables = File.ReadAllText(Path.Combine(site.Dir, "XML", "TableConfiguration.config"));
             Assert.Contains("<TableName>dbo.Products</TableName>", tables);
             Assert.Contains("<TableName>dbo.Notes</TableName>", tables);
-            using (var con = new System.Data.SqlClient.SqlConnection(site.ConnectionString()))
-            {
-                con.Open();
-                var procs = new System.Data.SqlClient.SqlCommand("SELECT ROUTINE_NAME FROM INFORMATION_SCHEMA.ROUTINES", con).ExecuteReader();
-                var names = Enumerable.Range(0, 100).TakeWhile(i => procs.Read()).Select(i => procs.GetString(0)).ToList();
-                Assert.Contains("CMS_GenericPager", names);
-                Assert.Contains("CMS_ProductsUpdate", names);
-            }
+            Assert.Contains("CMS_GenericPager", Procedures(site));
+            Assert.Contains("CMS_ProductsUpdate", Procedures(site));
 
             var browser = new Browser(site);
             Assert.True(Installer.Login(browser, "admin", "admin1"));
             Assert.Equal(HttpStatusCode.OK, browser.Get("default.aspx").StatusCode);
-            Assert.Contains(Trans("already_installed"), new Browser(site).Page("install.aspx"));
+            Assert.Contains(Installer.Text("already_installed"), new Browser(site).Page("install.aspx"));
 
             var stranger = new Browser(site);
             for (int i = 0; i < 3; i++) Assert.False(Installer.Login(stranger, "admin", "wrong"));
             Assert.False(Installer.Login(stranger, "admin", "admin1"));
 
-            Assert.StartsWith(Trans("email_passwordsent").Substring(0, 10), (string)new Browser(site).Call("LoginServer.asmx", "SendPassword", new { Username = "admin" }));
+            Assert.StartsWith(Installer.Text("email_passwordsent").Substring(0, 10), (string)new Browser(site).Call("LoginServer.asmx", "SendPassword", new { Username = "admin" }));
             Assert.Contains(site.Mails(), m => m.Contains("admin1"));
         }
     }
@@ -72,6 +66,11 @@ public class InstallTests
             Assert.False(Installer.Login(browser, "alice", "wrong"));
             Assert.True(Installer.Login(browser, "alice", "secret"));
             Assert.Equal(HttpStatusCode.OK, browser.Get("Admin/admin.aspx").StatusCode);
+            Assert.Equal("DisableUsers", browser.Call("Admin/AdminServer.asmx", "GetUsers")["Handler"]);
+
+            Assert.Equal("OK", browser.Call("Admin/AdminServer.asmx", "Reinstall"));
+            Assert.False(File.Exists(Path.Combine(site.Dir, "XML", "SetupLog.txt")));
+            Assert.DoesNotContain("CMS_GenericPager", Procedures(site));
         }
     }
 }

@@ -181,6 +181,14 @@ public static class Installer
         return browser.Page("publish.aspx");
     }
 
+    /// <summary>The English text of a translation token.</summary>
+    public static string Text(string token)
+    {
+        var doc = new System.Xml.XmlDocument();
+        doc.Load(System.IO.Path.Combine(Site.Root, "src", "XML", "Translations.xml"));
+        return doc.SelectSingleNode("//TranslationSet[@Name='English']/Translation[@Token='" + token + "']").InnerText;
+    }
+
     /// <summary>Logs in through the login service; true when the user is let in.</summary>
     public static bool Login(Browser browser, string Username, string Password)
     {

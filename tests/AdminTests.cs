@@ -1,0 +1,163 @@
+using System;
+using System.Linq;
+using System.Net;
+using System.Threading;
+using Xunit;
+
+/// <summary>A site installed on the sample database with the built-in admin (admin / admin1).</summary>
+public class BuiltInSite : Site
+{
+    public BuiltInSite() { Installer.Install(this); }
+}
+
+public class AdminTests : IClassFixture<BuiltInSite>
+{
+    readonly BuiltInSite site;
+    readonly Browser admin;
+
+    public AdminTests(BuiltInSite site)
+    {
+        this.site = site;
+        admin = new Browser(site);
+        Assert.True(Installer.Login(admin, "admin", "admin1"));
+    }
+
+    dynamic Admin(string method, object args = null) { return admin.Call("Admin/AdminServer.asmx", method, args); }
+
+    object Settings(string ProjectName, string CommandTimeout, string TimeZoneOffset = "0")
+    {
+        return Admin("SaveSettings", new
+        {
+            ProjectName, ConnectionString = site.ConnectionString(), CommandTimeout, UsageStats = false, ForwardOnExceptions = false, Language = "English",
+            DateFormat = "MMM dd yyyy", TimeZoneOffset, Currency = "$", StartUpScript = "", SMTPServer = "127.0.0.1", SMTPUsername = "", SMTPPassword = "",
+            SMTPPort = site.SmtpPort.ToString(), AdminEmail = "admin@example.com", ExcludeTables = "", ExcludeViews = "", ExcludeProcs = "", CSSURL = "",
+        });
+    }
+
+    object Role(string method, string RoleName, bool productsVisible)
+    {
+        string[] tables = { "dbo.Categories", "dbo.Notes", "dbo.Products" };
+        string[] flags = tables.Select(t => t == "dbo.Products" && !productsVisible ? "false" : "true").ToArray();
+        return Admin(method, new
+        {
+            RoleName, IsAdmin = false, TableNames = tables, View = flags, Edit = flags, Insert = flags, Delete = flags, Detail = flags, Search = flags,
+            ViewNames = new[] { "dbo.ProductList" }, ViewView = new[] { "true" }, ViewDetail = new[] { "true" }, ViewSearch = new[] { "true" },
+            ProcNames = new[] { "dbo.CountProducts" }, Execute = new[] { "true" }, PageNames = new[] { "Example Page" }, PGExecute = new[] { productsVisible ? "true" : "false" },
+        })["Handler"];
+    }
+
+    [Fact]
+    public void SettingsAreCheckedThenSaved()
+    {
+        Assert.Equal(Installer.Text("numerictimeout"), Settings("Renamed CMS", "abc"));
+        Assert.DoesNotContain("Renamed CMS", admin.Page("default.aspx"));
+        Assert.Equal(Installer.Text("settingssaved"), Settings("Renamed CMS", "30"));
+        Assert.Contains("Renamed CMS", admin.Page("default.aspx"));
+        Assert.Contains("Renamed CMS", admin.Page("Admin/admin.aspx"));
+    }
+
+    [Fact]
+    public void TableSettingsAndColumnsChangeTheConfigurationScript()
+    {
+        Assert.Equal(Installer.Text("settingssaved"), Admin("SaveTableSettings", new { TableName = "dbo.Categories", TableColor = "#336699", DisplayName = "Kinds", InMenu = true, PageSize = "5", PrimaryKey = "CategoryID" }));
+        Admin("ColumnsUpdate", new
+        {
+            TableName = "dbo.Categories", ColumnNames = new[] { "Description" }, DisplayAs = new[] { "Notes" }, IncludeDisplay = new[] { false }, IncludeDetail = new[] { true },
+            Validate = new[] { false }, DisplayMethod = new[] { "shorten(val,20)" }, EditMethod = new[] { "TextArea(obj,ind,val,'',objecttype)" }, SearchMethod = new[] { "TextBox(obj,ind,val,'',objecttype)" }, NewOrder = new[] { "" },
+        });
+        string script = admin.Page("GetSettings.aspx");
+        Assert.Contains("c=new TableConfig(\"dbo.Categories\",\"Kinds\",\"\",\"\",1,5,", script);
+        Assert.Contains("shorten(val,20)", script);
+        Assert.Contains("\"Notes\"", script);
+    }
+
+    [Fact]
+    public void LinkedTablesMustMatchInType()
+    {
+        Assert.Equal(Installer.Text("datatypemismatch"), Admin("SaveLinkedTable", new { LinkedTableIndex = -1, SourceTable = "dbo.Products", SourceColumn = "ProductName", TargetTable = "dbo.Categories", TargetColumn = "CategoryID", DisplayColumn = "CategoryName" }));
+        Assert.Equal("OK", Admin("SaveLinkedTable", new { LinkedTableIndex = 0, SourceTable = "dbo.Products", SourceColumn = "CategoryID", TargetTable = "dbo.Categories", TargetColumn = "CategoryID", DisplayColumn = "Description" }));
+        var page = admin.Call("CMSServer.asmx", "GetTable", new { TableName = "dbo.Products", Filter = "MT.[ProductID] = 3", Sort = "", PageNumber = 1, PageSize = 10 });
+        object[] columns = ((System.Collections.IEnumerable)page["Response"]).Cast<object>().ToArray();
+        Assert.Contains(columns, c => Browser.Strings(c).SequenceEqual(new[] { "A_Description", "Sweet and savory sauces, relishes, spreads, and seasonings" }));
+    }
+
+    [Fact]
+    public void SqlToolAndRescan()
+    {
+        Assert.Contains("Chai", (string)Admin("ExecuteQuery", new { Query = "SELECT TOP 3 ProductID, ProductName FROM dbo.Products ORDER BY ProductID" }));
+        Assert.Contains("nosuch", (string)Admin("ExecuteQuery", new { Query = "SELECT * FROM nosuch" }));
+        Assert.StartsWith("ALTER PROCEDURE [dbo].[ProductsByCategory]", (string)Admin("GetAlterText", new { ObjectName = "proc|dbo.ProductsByCategory" }));
+
+        Admin("ExecuteQuery", new { Query = "CREATE TABLE dbo.Extra (ExtraID int IDENTITY(1,1) PRIMARY KEY, Label nvarchar(50) NULL)" });
+        Assert.Contains("dbo.Extra", string.Join(" ", Browser.Strings(Admin("Rescan"))));
+        Assert.Contains("c=new TableConfig(\"dbo.Extra\"", admin.Page("GetSettings.aspx"));
+        Admin("ExecuteQuery", new { Query = "DROP TABLE dbo.Extra" });
+        Admin("Rescan");
+        Assert.DoesNotContain("c=new TableConfig(\"dbo.Extra\"", admin.Page("GetSettings.aspx"));
+    }
+
+    [Fact]
+    public void ScriptsAreSavedAndDeleted()
+    {
+        Admin("SaveScript", new { ObjectType = "Display", MethodName = "Shout", AppliesToTypes = "nvarchar", DefaultForTypes = "", EvalExpression = "shout(val)", Script = "function shout(val){return String(val).toUpperCase();}", Notes = "" });
+        Assert.Contains("function shout", admin.Page("GetSettings.aspx"));
+        Admin("DeleteScript", new { ObjectType = "Display", MethodName = "Shout" });
+        Assert.DoesNotContain("function shout", admin.Page("GetSettings.aspx"));
+    }
+
+    [Fact]
+    public void UsersAndRolesDecideWhoGetsIn()
+    {
+        Assert.Equal("RoleAdded", Role("AddRole", "Clerks", productsVisible: false));
+        Assert.Equal("UserAdded", Admin("AddUser", new { Username = "clerk", Password = "pw1", Roles = new[] { "Clerks" } })["Handler"]);
+        var clerk = new Browser(site);
+        Assert.True(Installer.Login(clerk, "clerk", "pw1"));
+        Assert.True(clerk.Call("CMSServer.asmx", "GetTable", new { TableName = "dbo.Products", Filter = "", Sort = "", PageNumber = 1, PageSize = 10 })["IsError"]);
+        Assert.Equal("RenderTable", clerk.Call("CMSServer.asmx", "GetTable", new { TableName = "dbo.Notes", Filter = "", Sort = "", PageNumber = 1, PageSize = 10 })["Handler"]);
+        Assert.Equal(Installer.Text("accessdenied"), clerk.Page("CustomPages/Example%20Page.aspx"));
+        Assert.Contains("Example page", admin.Page("CustomPages/Example%20Page.aspx"));
+        var sent = clerk.Get("Admin/admin.aspx");
+        Assert.Equal(HttpStatusCode.Found, sent.StatusCode);
+        Assert.Contains("Login.aspx", sent.Headers.Location.ToString());
+
+        Assert.Equal("RoleUpdated", Role("UpdateRole", "Clerks", productsVisible: true));
+        Assert.Equal("RenderTable", clerk.Call("CMSServer.asmx", "GetTable", new { TableName = "dbo.Products", Filter = "", Sort = "", PageNumber = 1, PageSize = 10 })["Handler"]);
+
+        Assert.Equal("UserDeleted", Admin("DeleteUser", new { Username = "clerk" })["Handler"]);
+        Assert.False(Installer.Login(new Browser(site), "clerk", "pw1"));
+    }
+
+    [Fact]
+    public void TranslationsAreSavedAndSetsChecked()
+    {
+        Assert.NotEqual("TranslationSetAdded", Admin("AddTranslationSet", new { Language = "Deutsch", CultureCode = "deu" })["Handler"]);
+        Assert.Equal("TranslationSetAdded", Admin("AddTranslationSet", new { Language = "Deutsch", CultureCode = "de-DE" })["Handler"]);
+        Admin("SaveTranslations", new { Language = "Deutsch", TokenValues = new[] { "JS_settings|Einstellungen", "settingssaved|Gespeichert." } });
+        admin.Page("Admin/admin.aspx?lang=Deutsch");
+        Assert.Contains("JS_settings:\"Einstellungen\"", admin.Page("GetSettings.aspx?translations"));
+        Assert.Equal("Gespeichert.", Settings("Sample CMS", "30"));
+        admin.Page("Admin/admin.aspx?lang=English");
+    }
+
+    [Fact]
+    public void ActivityIsReportedAndMailed()
+    {
+        Admin("SetReporting", new { Active = true, Logins = true, View = true, Edit = true, Insert = true, Delete = true, Export = true, Execute = true });
+        admin.Call("CMSServer.asmx", "GetTable", new { TableName = "dbo.Roles", Filter = "", Sort = "", PageNumber = 1, PageSize = 10 });
+        Assert.Contains("dbo.Roles", admin.Page("Admin/reporting.aspx?export=1"));
+
+        Assert.True(Admin("AddRole", new { RoleName = "Admin", IsAdmin = true, TableNames = new string[0], View = new string[0], Edit = new string[0], Insert = new string[0], Delete = new string[0],
+            Detail = new string[0], Search = new string[0], ViewNames = new string[0], ViewView = new string[0], ViewDetail = new string[0], ViewSearch = new string[0],
+            ProcNames = new string[0], Execute = new string[0], PageNames = new string[0], PGExecute = new string[0] })["IsError"]);
+        Assert.Contains(site.Mails(), m => m.Contains("CMS Error Report"));
+
+        // Local time set to 23:59:45: the day's report goes out at 23:59:55.
+        DateTime utc = DateTime.UtcNow;
+        double offset = (new DateTime(utc.Year, utc.Month, utc.Day, 23, 59, 45) - utc).TotalHours;
+        Settings("Sample CMS", "30", offset.ToString(System.Globalization.CultureInfo.InvariantCulture));
+        string subject = Installer.Text("reporting_emailsubject").Replace("[CMSNAME]", "Sample CMS");
+        for (int i = 0; i < 40 && !site.Mails().Any(m => m.Contains(subject)); i++) Thread.Sleep(500);
+        Assert.Contains(site.Mails(), m => m.Contains(subject));
+        Settings("Sample CMS", "30");
+    }
+}
