@@ -143,8 +143,8 @@ public class AdminTests : IClassFixture<BuiltInSite>
     public void ActivityIsReportedAndMailed()
     {
         Admin("SetReporting", new { Active = true, Logins = true, View = true, Edit = true, Insert = true, Delete = true, Export = true, Execute = true });
-        admin.Call("CMSServer.asmx", "GetTable", new { TableName = "dbo.Roles", Filter = "", Sort = "", PageNumber = 1, PageSize = 10 });
-        Assert.Contains("dbo.Roles", admin.Page("Admin/reporting.aspx?export=1"));
+        admin.Call("CMSServer.asmx", "UpdateRecord", new { TableName = "dbo.Roles", WHERE = "3", Columns = new[] { "RoleName" }, Values = new[] { "Viewer" } });
+        Assert.Contains(Installer.Text("reporting_edit") + ",dbo.Roles", admin.Page("Admin/reporting.aspx?export=1"));
 
         Assert.True(Admin("AddRole", new { RoleName = "Admin", IsAdmin = true, TableNames = new string[0], View = new string[0], Edit = new string[0], Insert = new string[0], Delete = new string[0],
             Detail = new string[0], Search = new string[0], ViewNames = new string[0], ViewView = new string[0], ViewDetail = new string[0], ViewSearch = new string[0],
