@@ -47,9 +47,31 @@ static class Catalog
     static object N(object v) => v is DBNull ? null : v;
     static readonly CultureInfo Inv = CultureInfo.InvariantCulture;
 
+    // T-SQL's LIKE: % and _ as SQLite has them, and [abc], [a-c], [^a] character sets.
+    static bool Like(string pattern, string value)
+    {
+        var re = new System.Text.StringBuilder("^");
+        for (int i = 0; i < pattern.Length; i++)
+        {
+            char ch = pattern[i];
+            int close = ch == '[' ? pattern.IndexOf(']', i + 2) : -1;
+            if (ch == '%') re.Append(".*");
+            else if (ch == '_') re.Append('.');
+            else if (close > 0)
+            {
+                string set = pattern.Substring(i + 1, close - i - 1);
+                re.Append('[').Append(set.StartsWith("^") ? "^" + System.Text.RegularExpressions.Regex.Escape(set.Substring(1)) : System.Text.RegularExpressions.Regex.Escape(set)).Append(']');
+                i = close;
+            }
+            else re.Append(System.Text.RegularExpressions.Regex.Escape(ch.ToString()));
+        }
+        return System.Text.RegularExpressions.Regex.IsMatch(value, re.Append('$').ToString(), System.Text.RegularExpressions.RegexOptions.IgnoreCase | System.Text.RegularExpressions.RegexOptions.Singleline);
+    }
+
     static void Functions(SqliteConnection c, string db)
     {
         c.CreateCollation("SSDATE", (x, y) => DateKey(x).CompareTo(DateKey(y)));
+        c.CreateFunction("like", (string pattern, object value) => pattern == null || N(value) == null ? (object)null : Like(pattern, Convert.ToString(value, Inv)), true);
         c.CreateFunction("getdate", () => DateTime.Now.ToString(Conv.DateFormat, Inv), false);
         c.CreateFunction("newid", () => Guid.NewGuid().ToString().ToUpperInvariant(), false);
         c.CreateFunction("db_name", () => db, true);
