@@ -7,7 +7,7 @@ using Xunit;
 /// <summary>A site installed on the sample database with the built-in admin (admin / admin1).</summary>
 public class BuiltInSite : Site
 {
-    public BuiltInSite() { Installer.Install(this); }
+    public BuiltInSite() { try { Installer.Install(this); } catch { Dispose(); throw; } }
 }
 
 public class AdminTests : IClassFixture<BuiltInSite>

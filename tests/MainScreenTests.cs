@@ -8,7 +8,7 @@ using Xunit;
 /// <summary>A site installed on the sample database with its users and roles (alice: Admin, Editor; bob: Viewer).</summary>
 public class InstalledSite : Site
 {
-    public InstalledSite() { Installer.Install(this, DatabaseUsers: true); }
+    public InstalledSite() { try { Installer.Install(this, DatabaseUsers: true); } catch { Dispose(); throw; } }
 
     public Browser As(string user, string password)
     {
