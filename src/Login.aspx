@@ -5,6 +5,7 @@
 <meta charset="utf-8">
 <title>SQLCMS</title>
 <link href="css/install.css" type="text/css" rel="stylesheet">
+<script src="JS/common.js"></script>
 <script src="JS/login.js"></script>
 </head>
 <body class="login">

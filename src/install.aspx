@@ -6,6 +6,7 @@
 <title>SQLCMS</title>
 <link href="css/install.css" type="text/css" rel="stylesheet">
 <script><%= Utility.TranslationsJS %></script>
+<script src="JS/common.js"></script>
 <script src="JS/install.js"></script>
 </head>
 <body>

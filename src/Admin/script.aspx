@@ -5,12 +5,10 @@
 var ADM = { type: '', name: '', stype: '', sname: '', target: '', drag: null, moved: {}, role: '', user: '', lang: '', roles: [] };
 
 /* Helpers */
-function GEID(id) { return document.getElementById(id); }
 function T(k) { return (typeof Translations != 'undefined' && Translations['JS_' + k]) || k; }
 function val(id) { var e = GEID(id); return e ? e.value : ''; }
 function chk(id) { var e = GEID(id); return e ? e.checked : false; }
 function setHTML(id, h) { var e = GEID(id); if (e) { e.innerHTML = h; } return e; }
-function esc(s) { return String(s == null ? '' : s).replace(/&/g, '&amp;').replace(/</g, '&lt;').replace(/>/g, '&gt;').replace(/"/g, '&quot;').replace(/'/g, '&#39;'); }
 function q(s) { return "'" + String(s).replace(/\\/g, '\\\\').replace(/'/g, "\\'") + "'"; }
 
 function Msg(s, isError) {
@@ -43,7 +41,7 @@ function WS(method, args, cb) {
     if (x.status != 200 || !r) { Msg((r && r.Message) || (x.status + ' ' + x.statusText), true); return; }
     r = r.d;
     if (r && typeof r == 'object' && 'Handler' in r && 'IsError' in r) {
-      if (r.IsError) { Msg(esc(r.Response), true); return; }
+      if (r.IsError) { Msg(he(r.Response), true); return; }
       if (r.Type == 11) { alert(r.Response[1]); document.location.href = r.Response[0]; return; }
       if (cb) { cb(r.Response, r); return; }
       if (r.Handler && typeof window[r.Handler] == 'function') { window[r.Handler](r.Response, r); return; }
@@ -248,7 +246,7 @@ function EditLinkedTable(type, index) {
 function PopLinkedTableColumns() {
   WS('GetColumns', { ObjectName: val('ddlTargetTable') }, function (cols) {
     var o = '';
-    for (var i = 0; i < cols.length; i++) { o += '<option value="' + esc(cols[i]) + '">' + esc(cols[i]) + '</option>'; }
+    for (var i = 0; i < cols.length; i++) { o += '<option value="' + he(cols[i]) + '">' + he(cols[i]) + '</option>'; }
     setHTML('ddlTargetColumn', o);
     setHTML('ddlDisplayColumn', o);
   });
@@ -306,7 +304,7 @@ function ManageScript(type, name) {
   WS('GetScriptEditor', { ObjectType: type, MethodName: name }, function (h) {
     ADM.stype = type;
     ADM.sname = name;
-    setHTML('ScriptConfig', '<div class="Header">' + esc(name) + '</div>' + h);
+    setHTML('ScriptConfig', '<div class="Header">' + he(name) + '</div>' + h);
   });
 }
 
@@ -336,7 +334,7 @@ function GetChildObjects() {
     var h = '<table class="tblObjects">';
     for (var i = 0; i < cols.length; i++) {
       var p = cols[i].split('|');
-      h += '<tr><td onclick="InsertText(this.title)" title="' + esc(p[0]) + '">' + esc(p.length > 1 ? p[1] : p[0]) + '</td></tr>';
+      h += '<tr><td onclick="InsertText(this.title)" title="' + he(p[0]) + '">' + he(p.length > 1 ? p[1] : p[0]) + '</td></tr>';
     }
     setHTML('ChildObjects', h + '</table>');
   });
@@ -378,13 +376,13 @@ function InitUsers() {
 function RenderUsers(list) {
   list.sort();
   var h = '<table class="tblObjects">';
-  for (var i = 0; i < list.length; i++) { h += '<tr><td onclick="Pick(\'UserList\',this);WS(\'EditUser\',{Username:' + esc(q(list[i])) + '})">' + esc(list[i]) + '</td></tr>'; }
+  for (var i = 0; i < list.length; i++) { h += '<tr><td onclick="Pick(\'UserList\',this);WS(\'EditUser\',{Username:' + he(q(list[i])) + '})">' + he(list[i]) + '</td></tr>'; }
   setHTML('UserList', h + '</table>');
   NewUser();
 }
 
 function DisableUsers(mode) {
-  setHTML('UserList', '<p>' + T('usersfrom').replace('[MODE]', esc(mode)) + '</p>');
+  setHTML('UserList', '<p>' + T('usersfrom').replace('[MODE]', he(mode)) + '</p>');
   GEID('UserForm').style.display = 'none';
 }
 
@@ -392,7 +390,7 @@ function UserRoleBoxes(roles) {
   var h = '';
   for (var i = 0; i < ADM.roles.length; i++) {
     var r = ADM.roles[i];
-    h += '<label><input type="checkbox" name="userrole" value="' + esc(r) + '"' + (roles.indexOf(r) != -1 ? ' checked="checked"' : '') + '/> ' + esc(r) + '</label><br/>';
+    h += '<label><input type="checkbox" name="userrole" value="' + he(r) + '"' + (roles.indexOf(r) != -1 ? ' checked="checked"' : '') + '/> ' + he(r) + '</label><br/>';
   }
   setHTML('UserRoles', h);
 }
@@ -436,7 +434,7 @@ function UserDeleted() { Msg(T('userdeleted')); WS('GetUsers', {}); }
 function RenderRoles(list) {
   ADM.roles = list.filter(function (r) { return r != ''; }).sort();
   var h = '<table class="tblObjects">';
-  for (var i = 0; i < ADM.roles.length; i++) { h += '<tr><td onclick="Pick(\'RoleList\',this);GetRoleOptions(' + esc(q(ADM.roles[i])) + ')">' + esc(ADM.roles[i]) + '</td></tr>'; }
+  for (var i = 0; i < ADM.roles.length; i++) { h += '<tr><td onclick="Pick(\'RoleList\',this);GetRoleOptions(' + he(q(ADM.roles[i])) + ')">' + he(ADM.roles[i]) + '</td></tr>'; }
   setHTML('RoleList', h + '</table>');
   if (GEID('UserRoles') && ADM.user == '') { UserRoleBoxes([]); }
 }
@@ -449,8 +447,8 @@ function GetRoleOptions(name) {
 /* The role editor: r = [tables, views, procedures, (unused), pages, role name, is admin, most objects]. */
 function RoleEditor(r, isNew) {
   ADM.role = isNew ? '' : r[5];
-  var h = '<div class="Header">' + (isNew ? T('addrole') : esc(r[5])) + '</div><table class="tblInstall">';
-  h += '<tr><th>' + T('rolename') + '</th><td><input type="text" id="txtRoleName" value="' + esc(r[5]) + '"' + (isNew ? '' : ' disabled="disabled"') + '/></td></tr>';
+  var h = '<div class="Header">' + (isNew ? T('addrole') : he(r[5])) + '</div><table class="tblInstall">';
+  h += '<tr><th>' + T('rolename') + '</th><td><input type="text" id="txtRoleName" value="' + he(r[5]) + '"' + (isNew ? '' : ' disabled="disabled"') + '/></td></tr>';
   h += '<tr><th>' + T('isadmin') + '</th><td><input type="checkbox" id="chkIsAdmin"' + (r[6] == 'true' ? ' checked="checked"' : '') + '/></td></tr></table>';
   var sect = function (title, heads, rows) {
     if (rows == '') { return ''; }
@@ -523,8 +521,8 @@ function showusersinrole() {
 
 function ShowUsersInRole(list) {
   var h = '<ul>';
-  for (var i = 0; i < list.length; i++) { h += '<li>' + esc(list[i]) + '</li>'; }
-  Dlg(T('usersinrole').replace('[ROLE]', esc(ADM.role)), list.length ? h + '</ul>' : '<p>' + T('nousersinrole') + '</p>');
+  for (var i = 0; i < list.length; i++) { h += '<li>' + he(list[i]) + '</li>'; }
+  Dlg(T('usersinrole').replace('[ROLE]', he(ADM.role)), list.length ? h + '</ul>' : '<p>' + T('nousersinrole') + '</p>');
 }
 
 /* 6. Translations (translations.aspx) */
@@ -532,16 +530,16 @@ function RenderTranslationSets(list) {
   var h = '<table class="tblObjects">';
   for (var i = 0; i < list.length; i++) {
     var p = list[i].split('|');
-    h += '<tr><td onclick="Pick(\'TranslationSets\',this);WS(\'GetTranslationsEditor\',{Language:' + esc(q(p[0])) + '})">' + esc(p[0]) + ' <small>(' + esc(p[1]) + ')</small></td></tr>';
+    h += '<tr><td onclick="Pick(\'TranslationSets\',this);WS(\'GetTranslationsEditor\',{Language:' + he(q(p[0])) + '})">' + he(p[0]) + ' <small>(' + he(p[1]) + ')</small></td></tr>';
   }
   setHTML('TranslationSets', h + '</table>');
 }
 
 function RenderTranslationEditor(r) {
   ADM.lang = r[1];
-  var h = '<div class="Header">' + esc(r[1]) + '</div><p>' + T('translationhelp') + '</p>';
+  var h = '<div class="Header">' + he(r[1]) + '</div><p>' + T('translationhelp') + '</p>';
   h += '<p><input type="button" id="btnSaveTranslations" value="' + T('savetranslations') + '" onclick="SaveTranslations()"/></p>';
-  h += '<table class="tblInstall tblTranslations"><tr><th>' + esc(r[0]) + '</th><th>' + esc(r[1]) + '</th></tr>' + r[2] + '</table>';
+  h += '<table class="tblInstall tblTranslations"><tr><th>' + he(r[0]) + '</th><th>' + he(r[1]) + '</th></tr>' + r[2] + '</table>';
   setHTML('TranslationEditor', h + '<p><input type="button" value="' + T('savetranslations') + '" onclick="SaveTranslations()"/></p>');
 }
 

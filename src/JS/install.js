@@ -1,5 +1,4 @@
 // The install wizard: settings, users and publishing through SQLCMS.asmx and publish.aspx.
-function GEID(id) { return document.getElementById(id); }
 
 var INSTALLER = {
     step: 1,

@@ -1,5 +1,4 @@
 // The login page: CheckLogin and SendPassword through LoginServer.asmx.
-function GEID(id) { return document.getElementById(id); }
 
 var LOGIN = {
     call: function (method, args, done) {
