@@ -929,61 +929,22 @@ public static partial class SQLCMSDA
 
     public static DataTable LookupTableGet(string Table, string KeyField, string DisplayField,int PageNumber,int PageSize,string WHERE,out int TotalRows)
     {
-        //create connection
-        SqlConnection con = new SqlConnection(Settings.SQLConnectionString);
-        con.Open();
-
-        //set up pager
-        SqlCommand cmd = new SqlCommand(Settings.ProcedurePrefix + "GenericPager", con);
-        cmd.CommandTimeout = Settings.SQLServerCommandTimeOut;
-        cmd.CommandType = System.Data.CommandType.StoredProcedure;
-        cmd.Parameters.Add(new SqlParameter("@MainTable", Table.Replace("[","").Replace("]","")));
-        cmd.Parameters.Add(new SqlParameter("@Sort", "MT.[" + DisplayField + "]"));
-        cmd.Parameters.Add(new SqlParameter("@Filter", WHERE));
-        cmd.Parameters.Add(new SqlParameter("@PageNumber", PageNumber));
-        cmd.Parameters.Add(new SqlParameter("@PageSize", PageSize));
-
         //set tables to query
         var tableDef = CMSConfiguration.TableConfigurations.Table.Where(p => p.TableName == Table).FirstOrDefault();
         if (tableDef != null)
         {
-            //get tables
-            cmd.Parameters.Add(new SqlParameter("@Tables", tableDef.QueryTables));
-
-            //get fields
+            //get tables, fields and primary key
             string keyField = tableDef.PrimaryKey.Trim() == "" ? KeyField : tableDef.PrimaryKey;
-            cmd.Parameters.Add(new SqlParameter("@Fields", "MT.[" + keyField + "],MT.[" + KeyField + "],MT.[" + DisplayField + "]"));
-
-            //get primary key
-            cmd.Parameters.Add(new SqlParameter("@PK", keyField));
+            return PagerGet(Table, tableDef.QueryTables, "MT.[" + keyField + "],MT.[" + KeyField + "],MT.[" + DisplayField + "]", keyField, "MT.[" + DisplayField + "]", WHERE, PageNumber, PageSize, out TotalRows);
         }
         else
         {
             //it is a view
             var viewDef = CMSConfiguration.ViewConfigurations.View.Where(p => p.ViewName == Table).FirstOrDefault();
 
-            //get tables
-            cmd.Parameters.Add(new SqlParameter("@Tables", viewDef.QueryTables));
-
-            //get fields
-            cmd.Parameters.Add(new SqlParameter("@Fields", "MT.[" + KeyField + "],MT.[" + KeyField + "],MT.[" + DisplayField + "]"));
-
-            //get primary key
-            cmd.Parameters.Add(new SqlParameter("@PK", KeyField));
+            //get tables, fields and primary key
+            return PagerGet(Table, viewDef.QueryTables, "MT.[" + KeyField + "],MT.[" + KeyField + "],MT.[" + DisplayField + "]", KeyField, "MT.[" + DisplayField + "]", WHERE, PageNumber, PageSize, out TotalRows);
         }
-
-        //execute
-        SqlDataAdapter da = new SqlDataAdapter(cmd);
-        DataSet output = new DataSet();
-        da.Fill(output);
-        TotalRows = Convert.ToInt32(output.Tables[1].Rows[0]["TotalRows"]);
-        cmd.Dispose();
-        //close connection
-        con.Close();
-        con.Dispose();
-
-        return output.Tables[0];
-
     }
 
 }
