@@ -25,7 +25,7 @@ public class Database : IDisposable
             foreach (string f in Directory.GetFiles(Path.Combine(Site.Root, "src", sub)).Where(f => !f.EndsWith(".config")))
                 File.Copy(f, Path.Combine(Dir, sub, Path.GetFileName(f)));
         }
-        Port = FreePort();
+        Port = Site.FreePort();
         string dll = Directory.GetFiles(Path.Combine(Site.Root, "stubs", "SqlServer", "bin"), "SqlServer.dll", SearchOption.AllDirectories).First();
         process = Process.Start(new ProcessStartInfo("dotnet", "\"" + dll + "\" --port " + Port + " --data \"" + Path.Combine(tmp, "data") +
             "\" --user sa --password Sample#2026 sample=\"" + Path.Combine(Site.Root, "stubs", "SqlServer", "sample.sql") + "\"")
@@ -56,14 +56,5 @@ public class Database : IDisposable
         process.Kill();
         process.WaitForExit();
         Directory.Delete(Path.GetDirectoryName(Dir), true);
-    }
-
-    static int FreePort()
-    {
-        var l = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
-        l.Start();
-        int port = ((System.Net.IPEndPoint)l.LocalEndpoint).Port;
-        l.Stop();
-        return port;
     }
 }

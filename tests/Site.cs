@@ -70,7 +70,7 @@ public class Site : IDisposable
         Directory.Delete(Path.GetDirectoryName(Dir), true);
     }
 
-    static int FreePort()
+    internal static int FreePort()
     {
         var l = new TcpListener(IPAddress.Loopback, 0);
         l.Start();
