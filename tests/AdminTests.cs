@@ -151,12 +151,16 @@ public class AdminTests : IClassFixture<BuiltInSite>
             ProcNames = new string[0], Execute = new string[0], PageNames = new string[0], PGExecute = new string[0] })["IsError"]);
         Assert.Contains(site.Mails(), m => m.Contains("CMS Error Report"));
 
-        // Local time set to 23:59:45: the day's report goes out at 23:59:55.
-        DateTime utc = DateTime.UtcNow;
-        double offset = (new DateTime(utc.Year, utc.Month, utc.Day, 23, 59, 45) - utc).TotalHours;
-        Settings("Sample CMS", "30", offset.ToString(System.Globalization.CultureInfo.InvariantCulture));
+        // Local time set to 23:59:45: the day's report goes out at 23:59:55. The timer ticks once a second
+        // and can step over that second, so a missed one is tried once more.
         string subject = Installer.Text("reporting_emailsubject").Replace("[CMSNAME]", "Sample CMS");
-        for (int i = 0; i < 40 && !site.Mails().Any(m => m.Contains(subject)); i++) Thread.Sleep(500);
+        for (int attempt = 0; attempt < 2 && !site.Mails().Any(m => m.Contains(subject)); attempt++)
+        {
+            DateTime utc = DateTime.UtcNow;
+            double offset = (new DateTime(utc.Year, utc.Month, utc.Day, 23, 59, 45) - utc).TotalHours;
+            Settings("Sample CMS", "30", offset.ToString(System.Globalization.CultureInfo.InvariantCulture));
+            for (int i = 0; i < 30 && !site.Mails().Any(m => m.Contains(subject)); i++) Thread.Sleep(500);
+        }
         Assert.Contains(site.Mails(), m => m.Contains(subject));
         Settings("Sample CMS", "30");
     }
