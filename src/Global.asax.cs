@@ -64,7 +64,8 @@ public class Global : System.Web.HttpApplication
 
     public static void TaskManager_Elapsed(object sender, ElapsedEventArgs e)
     {
-        if (Settings.Reporting.Active)
+        // the settings are loaded by the requests, so that the timer never reads the file while the installer writes it
+        if (Settings._docSettings != null && Settings.Reporting.Active)
         {
             DateTime _localtime = Utility.LocalTime;
             if (_localtime.Hour == 23 && _localtime.Minute == 59 && _localtime.Second == 55)

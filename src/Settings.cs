@@ -8,6 +8,7 @@ using System.ComponentModel;
 public static class Settings
 {
 	internal static XmlDocument _docSettings = null;
+	static readonly object _docSettingsLock = new object();
 
 	internal static string[] Keys { get { return Statics.Keys; } }
 
@@ -120,6 +121,9 @@ public static class Settings
 	{
 		get
 		{
+			// the day's-end timer reads the settings too: one thread loads them, and the document is shared once loaded
+			lock (_docSettingsLock)
+			{
 			if (_docSettings == null)
 			{
 				// Load and return document object
@@ -128,13 +132,15 @@ public static class Settings
 					File.Copy(ApplicationObject.WebDirectory + @"\XML\DefaultSiteConfig.xml", ApplicationObject.WebDirectory + @"\XML\SiteConfig.config");
 				}
 
-				_docSettings = new XmlDocument();
+				XmlDocument doc = new XmlDocument();
 
 				// Load document
-				_docSettings.Load(ApplicationObject.WebDirectory + @"\XML\SiteConfig.config");
+				doc.Load(ApplicationObject.WebDirectory + @"\XML\SiteConfig.config");
+				_docSettings = doc;
 			}
 
 			return _docSettings;
+			}
 		}
 		set
 		{
