@@ -59,7 +59,7 @@ nginx -c "$RUN_DIR/nginx/nginx.conf" &
 PIDS+=($!)
 
 for i in $(seq 1 100); do
-  grep -q listening "$RUN_DIR/sqlserver.log" 2>/dev/null && (exec 3<>/dev/tcp/127.0.0.1/$SMTP_PORT) 2>/dev/null && (exec 3<>/dev/tcp/127.0.0.1/$PORT) 2>/dev/null && break
+  grep -q listening "$RUN_DIR/sqlserver.log" 2>/dev/null && (exec 3<>/dev/tcp/127.0.0.1/$SMTP_PORT) 2>/dev/null && (exec 3<>/dev/tcp/127.0.0.1/$FCGI_PORT) 2>/dev/null && (exec 3<>/dev/tcp/127.0.0.1/$PORT) 2>/dev/null && break
   sleep 0.2
 done
 echo "SQLCMS is at http://127.0.0.1:$PORT/ (SQL Server stand-in on port $SQL_PORT, mail on port $SMTP_PORT, mail kept in $RUN_DIR/mail)"
