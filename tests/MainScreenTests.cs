@@ -125,12 +125,20 @@ public class MainScreenTests : IClassFixture<InstalledSite>
         Assert.Equal("CategoryID,CategoryName,Description", lines[0]);
         Assert.StartsWith("1,Beverages,", lines[1]);
 
-        var form = new MultipartFormDataContent();
-        form.Add(new ByteArrayContent(File.ReadAllBytes(Path.Combine(site.Dir, "img", "noimage.jpg"))), "file", "photo.jpg");
-        Assert.Equal("Uploaded", alice.Post("upload.aspx?Path=database", form));
         string[] columns = { "ProductName", "CategoryID", "UnitPrice", "UnitsInStock", "Weight", "Discontinued", "Added", "Code", "Picture" };
         string added = ((long)new DateTime(2024, 5, 5, 12, 0, 0).UnixTicks()).ToString();
-        Cms("UpdateRecord", new { TableName = "dbo.Products", WHERE = "6", Columns = columns, Values = new[] { "Dried Pears", "", "30", "15", "", "false", added, "", "databasephoto.jpg" } });
+        void Upload(string name, byte[] content)
+        {
+            var form = new MultipartFormDataContent();
+            form.Add(new ByteArrayContent(content), "file", name);
+            Assert.Equal("Uploaded", alice.Post("upload.aspx?Path=database", form));
+            Cms("UpdateRecord", new { TableName = "dbo.Products", WHERE = "6", Columns = columns, Values = new[] { "Dried Pears", "", "30", "15", "", "false", added, "", "database" + name } });
+        }
+        var big = new byte[24000];
+        new Random(6).NextBytes(big);
+        Upload("big.bin", big);
+        Assert.Equal(big, alice.Get("BinaryServer.aspx?tbl=dbo.Products&pk=6&col=Picture&type=file&mimetype=application/octet-stream&filename=big.bin").Content.ReadAsByteArrayAsync().Result);
+        Upload("photo.jpg", File.ReadAllBytes(Path.Combine(site.Dir, "img", "noimage.jpg")));
         var image = alice.Get("BinaryServer.aspx?tbl=dbo.Products&pk=6&col=Picture&type=image&thumb=true&width=60&height=60");
         Assert.Equal("image/jpeg", image.Content.Headers.ContentType.MediaType);
         byte[] bytes = image.Content.ReadAsByteArrayAsync().Result;
@@ -145,6 +153,19 @@ public class MainScreenTests : IClassFixture<InstalledSite>
         Assert.Contains("new PanelSet(\"Stock\"", alice.Page("GetSettings.aspx"));
         Cms("DeletePanelSetItem", new { ItemName = "Stock" });
         Assert.DoesNotContain("new PanelSet(\"Stock\"", alice.Page("GetSettings.aspx"));
+    }
+
+    [Fact]
+    public void CustomActionsAreDeletedFromTheLast()
+    {
+        Cms("SaveCustomAction", new { ActionName = "Count them", TargetName = "dbo.CountProducts", Param = "@CategoryID", ActionType = "1", TableName = "dbo.Categories", Column = "CategoryID" });
+        Assert.Contains("o.put(\"Count them\", c);", alice.Page("GetSettings.aspx"));
+        Assert.True(Cms("DeleteCustomAction", new { ItemName = "Count them" })["Response"]);
+        Assert.True(Cms("DeleteCustomAction", new { ItemName = "ProductsByCategory (CategoryID->@CategoryID)" })["Response"]);
+        string script = alice.Page("GetSettings.aspx");
+        Assert.DoesNotContain("Count them", script);
+        Assert.DoesNotContain("ProductsByCategory (CategoryID->@CategoryID)", script);
+        Assert.Contains("o.put(\"CountProducts (CategoryID->@CategoryID)\", c);", script);
     }
 
     [Fact]
