@@ -785,6 +785,7 @@ public class AdminServer : WSBase {
         string[] tableList = null;
 
         SQLCMS WS = new SQLCMS();
+        Discovery.ForeignKeys = null;
 
         tableList = Discovery.Tables(Settings.SQLConnectionString);
         Array.Sort(tableList);
