@@ -68,6 +68,10 @@ public class _Default : Page
 
     var a = new Literal();
     a.Text = "<link href=\"CSS/styles/" + HttpUtility.HtmlAttributeEncode(HttpUtility.UrlPathEncode(style)) + ".css\" type=\"text/css\" rel=\"stylesheet\" />";
+    if (Settings.CSSURL != "")
+    {
+      a.Text += "<link href=\"" + HttpUtility.HtmlAttributeEncode(Settings.CSSURL) + "\" type=\"text/css\" rel=\"stylesheet\" />";
+    }
     Page.Header.Controls.AddAt(3, a);
     UN = SessionObject.User.Username;
     if (UN.Length > 18)
