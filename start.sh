@@ -36,7 +36,7 @@ error_log $RUN_DIR/nginx/error.log;
 events { worker_connections 64; }
 http {
   access_log off;
-  client_max_body_size 20m;
+  client_max_body_size 20m; client_body_buffer_size 20m;
   client_body_temp_path $RUN_DIR/nginx/body; fastcgi_temp_path $RUN_DIR/nginx/fastcgi;
   proxy_temp_path $RUN_DIR/nginx/proxy; uwsgi_temp_path $RUN_DIR/nginx/uwsgi; scgi_temp_path $RUN_DIR/nginx/scgi;
   server {

@@ -24,13 +24,13 @@ public class AdminTests : IClassFixture<BuiltInSite>
 
     dynamic Admin(string method, object args = null) { return admin.Call("Admin/AdminServer.asmx", method, args); }
 
-    object Settings(string ProjectName, string CommandTimeout, string TimeZoneOffset = "0")
+    object Settings(string ProjectName, string CommandTimeout, string TimeZoneOffset = "0", string CSSURL = "")
     {
         return Admin("SaveSettings", new
         {
             ProjectName, ConnectionString = site.ConnectionString(), CommandTimeout, UsageStats = false, ForwardOnExceptions = false, Language = "English",
             DateFormat = "MMM dd yyyy", TimeZoneOffset, Currency = "$", StartUpScript = "", SMTPServer = "127.0.0.1", SMTPUsername = "", SMTPPassword = "",
-            SMTPPort = site.SmtpPort.ToString(), AdminEmail = "admin@example.com", ExcludeTables = "", ExcludeViews = "", ExcludeProcs = "", CSSURL = "",
+            SMTPPort = site.SmtpPort.ToString(), AdminEmail = "admin@example.com", ExcludeTables = "", ExcludeViews = "", ExcludeProcs = "", CSSURL,
         });
     }
 
@@ -51,8 +51,10 @@ public class AdminTests : IClassFixture<BuiltInSite>
     {
         Assert.Equal(Installer.Text("numerictimeout"), Settings("Renamed CMS", "abc"));
         Assert.DoesNotContain("Renamed CMS", admin.Page("default.aspx"));
-        Assert.Equal(Installer.Text("settingssaved"), Settings("Renamed CMS", "30"));
-        Assert.Contains("Renamed CMS", admin.Page("default.aspx"));
+        Assert.Equal(Installer.Text("settingssaved"), Settings("Renamed CMS", "30", CSSURL: "/css/override.css"));
+        string main = admin.Page("default.aspx");
+        Assert.Contains("Renamed CMS", main);
+        Assert.Contains("<link href=\"/css/override.css\" type=\"text/css\" rel=\"stylesheet\" />", main);
         Assert.Contains("Renamed CMS", admin.Page("Admin/admin.aspx"));
     }
 
@@ -88,9 +90,12 @@ public class AdminTests : IClassFixture<BuiltInSite>
         Assert.Contains("nosuch", (string)Admin("ExecuteQuery", new { Query = "SELECT * FROM nosuch" }));
         Assert.StartsWith("ALTER PROCEDURE [dbo].[ProductsByCategory]", (string)Admin("GetAlterText", new { ObjectName = "proc|dbo.ProductsByCategory" }));
 
-        Admin("ExecuteQuery", new { Query = "CREATE TABLE dbo.Extra (ExtraID int IDENTITY(1,1) PRIMARY KEY, Label nvarchar(50) NULL)" });
+        Admin("ExecuteQuery", new { Query = "CREATE TABLE dbo.Extra (ExtraID int IDENTITY(1,1) PRIMARY KEY, Label nvarchar(50) NULL, CategoryID int NULL REFERENCES dbo.Categories(CategoryID))" });
         Assert.Contains("dbo.Extra", string.Join(" ", Browser.Strings(Admin("Rescan"))));
-        Assert.Contains("c=new TableConfig(\"dbo.Extra\"", admin.Page("GetSettings.aspx"));
+        string script = admin.Page("GetSettings.aspx");
+        int extra = script.IndexOf("c=new TableConfig(\"dbo.Extra\"");
+        Assert.True(extra >= 0);
+        Assert.Contains("\"A_CategoryName\"", script.Substring(extra, script.IndexOf("o.put(\"dbo.Extra\"", extra) - extra));
         Admin("ExecuteQuery", new { Query = "DROP TABLE dbo.Extra" });
         Admin("Rescan");
         Assert.DoesNotContain("c=new TableConfig(\"dbo.Extra\"", admin.Page("GetSettings.aspx"));

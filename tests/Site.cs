@@ -26,6 +26,8 @@ public class Site : IDisposable
         Dir = Path.Combine(tmp, "site");
         RunDir = Path.Combine(tmp, "run");
         Copy(Path.Combine(Root, "src"), Dir);
+        Directory.CreateDirectory(RunDir);
+        Process.Start("chmod", "700 " + RunDir).WaitForExit();
         int port = FreePort();
         SqlPort = FreePort();
         SmtpPort = FreePort();
