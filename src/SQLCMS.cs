@@ -117,16 +117,18 @@ public class SQLCMS : System.Web.Services.WebService
     [WebMethod]
     public string GetSQLDatabases(string Server, string AuthenticationMode, string Username, string Password)
     {
-        string ConnectionString = "server=" + Server + ";uid=" + Username + ";pwd=" + Password;
+        if (!CanAccess)
+            return Trans.T("accessdenied");
+
+        SqlConnectionStringBuilder ConnectionString = new SqlConnectionStringBuilder { DataSource = Server, UserID = Username, Password = Password };
 
         if (AuthenticationMode != "SQL")
-            ConnectionString = "server=" + Server
-                + ";persist security info=False;packet size=4096;Trusted_Connection=Yes";
+            ConnectionString = new SqlConnectionStringBuilder("persist security info=False;packet size=4096;Trusted_Connection=Yes") { DataSource = Server };
 
         string[] DatabaseList;
         try
         {
-            DatabaseList = Discovery.GetDatabases(ConnectionString, 10);
+            DatabaseList = Discovery.GetDatabases(ConnectionString.ConnectionString, 10);
 
         }
         catch (Exception)
@@ -245,19 +247,21 @@ public class SQLCMS : System.Web.Services.WebService
                 {
                     case "MSSQL":
 
-                        string Authentication = string.Format("User Id={0};Password={1}", SQLUsername, SQLPassword);
+                        SqlConnectionStringBuilder Authentication = new SqlConnectionStringBuilder { UserID = SQLUsername, Password = SQLPassword };
                         if (AuthenticationMode != "SQL")
-                            Authentication = "persist security info=False;packet size=4096;Trusted_Connection=Yes";
+                            Authentication = new SqlConnectionStringBuilder("persist security info=False;packet size=4096;Trusted_Connection=Yes");
 
-                        SQLConnectionString = String.Format("Data Source={0};Initial Catalog={1};{2};Connection Timeout=10"
-                        , SQLServer, SQLDatabaseName, Authentication);
+                        Authentication.DataSource = SQLServer;
+                        Authentication.InitialCatalog = SQLDatabaseName;
+                        Authentication.ConnectTimeout = 10;
+                        SQLConnectionString = Authentication.ConnectionString;
 
 
                         break;
                     case "MYSQL":
 
-                        SQLConnectionString = String.Format("Server={0};Database={1};Uid={2};Pwd={3}"
-                        , SQLServer, SQLDatabaseName, SQLUsername, SQLPassword);
+                        SQLConnectionString = new System.Data.Common.DbConnectionStringBuilder { { "Server", SQLServer }, { "Database", SQLDatabaseName },
+                        { "Uid", SQLUsername }, { "Pwd", SQLPassword } }.ConnectionString;
 
                         break;
                 }

@@ -46,6 +46,8 @@ public class InstallTests
             Assert.True(Installer.Login(browser, "admin", "admin1"));
             Assert.Equal(HttpStatusCode.OK, browser.Get("default.aspx").StatusCode);
             Assert.Contains(Installer.Text("already_installed"), new Browser(site).Page("install.aspx"));
+            Assert.Equal(Installer.Text("accessdenied"), new Browser(site).Call("SQLCMS.asmx", "GetSQLDatabases",
+                new { Server = "127.0.0.1," + site.SqlPort, AuthenticationMode = "SQL", Username = "sa", Password = "Sample#2026" }));
 
             var stranger = new Browser(site);
             for (int i = 0; i < 3; i++) Assert.False(Installer.Login(stranger, "admin", "wrong"));
