@@ -239,7 +239,7 @@ public class SQLCMS : System.Web.Services.WebService
 
         if (ConnectMode == 0)
         {
-            if (SQLServer == "" || SQLUsername == "" || SQLPassword == "" || SQLDatabaseName == "")
+            if (SQLServer == "" || SQLDatabaseName == "" || (AuthenticationMode == "SQL" || ServerType != "MSSQL") && (SQLUsername == "" || SQLPassword == ""))
                 Errors += Trans.T("completeallfields")+"|";
             else
             {

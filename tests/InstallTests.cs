@@ -19,6 +19,8 @@ public class InstallTests
             string[] errors = Installer.SaveSettings1(browser, site, ProjectName: "", ExcludeTables: "([bad");
             Assert.Contains(Installer.Text("enternamecms"), errors);
             Assert.Contains(Installer.Text("regextables"), errors);
+            errors = Installer.SaveSettings1(browser, site, AuthenticationMode: "Windows", SQLUsername: "", SQLPassword: "");
+            Assert.DoesNotContain(Installer.Text("completeallfields"), errors);
         }
     }
 

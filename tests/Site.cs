@@ -154,14 +154,15 @@ public class Browser
 /// </summary>
 public static class Installer
 {
-    public static string[] SaveSettings1(Browser browser, Site site, string ProjectName = "Sample CMS", string ExcludeTables = "")
+    public static string[] SaveSettings1(Browser browser, Site site, string ProjectName = "Sample CMS", string ExcludeTables = "",
+        string AuthenticationMode = "SQL", string SQLUsername = "sa", string SQLPassword = "Sample#2026")
     {
         return Browser.Strings(browser.Call("SQLCMS.asmx", "SaveSettings1", new
         {
             ProjectName, Language = "English", DateFormat = "MMM dd yyyy", TimeZoneOffset = "0", Currency = "$", StoredProcPrefix = "CMS_",
             SMTPServer = "127.0.0.1", SMTPPort = site.SmtpPort.ToString(), SMTPUsername = "", SMTPPassword = "", EmailAddress = "admin@example.com",
-            ConnectMode = 0, ServerType = "MSSQL", SQLServer = "127.0.0.1," + site.SqlPort, AuthenticationMode = "SQL", SQLUsername = "sa",
-            SQLPassword = "Sample#2026", SQLDatabaseName = "sample", SQLConnectionString = "", ExcludeTables, ExcludeViews = "", ExcludeProcs = "",
+            ConnectMode = 0, ServerType = "MSSQL", SQLServer = "127.0.0.1," + site.SqlPort, AuthenticationMode, SQLUsername,
+            SQLPassword, SQLDatabaseName = "sample", SQLConnectionString = "", ExcludeTables, ExcludeViews = "", ExcludeProcs = "",
         }));
     }
 
