@@ -1343,7 +1343,7 @@ public class SQLCMS : System.Web.Services.WebService
         SqlConnection cn = new SqlConnection(Settings.SQLConnectionString);
         cn.Open();
 
-        SqlCommand cmd = new SqlCommand("DROP PROCEDURE " + Discovery.EnclosedString(StoredProcedureName), cn);
+        SqlCommand cmd = new SqlCommand("DROP PROCEDURE " + Discovery.EnclosedString(_table.Schema + "." + StoredProcedureName), cn);
         cmd.CommandTimeout = Settings.SQLServerCommandTimeOut;
         cmd.CommandType = CommandType.Text;
         
@@ -1486,14 +1486,20 @@ public class SQLCMS : System.Web.Services.WebService
         }
 
 
-        if (Created)
+        try
         {
-            cmd.CommandText = Proc;
-            cmd.ExecuteNonQuery();
+            if (Created)
+            {
+                cmd.CommandText = Proc;
+                cmd.ExecuteNonQuery();
+            }
         }
-
-        cn.Close();
-        cn.Dispose();
+        finally
+        {
+            cmd.Dispose();
+            cn.Close();
+            cn.Dispose();
+        }
     }
 
 
@@ -1518,7 +1524,7 @@ public class SQLCMS : System.Web.Services.WebService
         SqlConnection cn = new SqlConnection(Settings.SQLConnectionString);
         cn.Open();
 
-        SqlCommand cmd = new SqlCommand("DROP PROCEDURE " + Discovery.EnclosedString(StoredProcedureName), cn);
+        SqlCommand cmd = new SqlCommand("DROP PROCEDURE " + Discovery.EnclosedString(_table.Schema + "." + StoredProcedureName), cn);
         cmd.CommandTimeout = Settings.SQLServerCommandTimeOut;
         cmd.CommandType = CommandType.Text;
         
@@ -1578,13 +1584,20 @@ public class SQLCMS : System.Web.Services.WebService
         Proc += NL + "AS" + NL + NL;
         Proc += inserted;
 
-        if (Created)
+        try
         {
-            cmd.CommandText = Proc;
-            cmd.ExecuteNonQuery();
+            if (Created)
+            {
+                cmd.CommandText = Proc;
+                cmd.ExecuteNonQuery();
+            }
         }
-		cn.Close();
-		cn.Dispose();
+        finally
+        {
+            cmd.Dispose();
+            cn.Close();
+            cn.Dispose();
+        }
     }
 
     /// <summary>
