@@ -1810,9 +1810,9 @@ public class SQLCMS : System.Web.Services.WebService
 
         foreach (TableConfigurationsTableColumn _col in _ts.Columns)
         {
-            if (!Convert.ToBoolean(_col.IncludeInsert))
+            if (!Convert.ToBoolean(_col.IncludeUpdate))
             {
-                //ignore columns that are foreign keys, they must be inserted
+                //ignore columns that are foreign keys, they must be updated
                 if (_ts.LinkedTables.Where(p => p.SourceColumn == _col.ColumnName).Count() <= 0)
                     continue;
             }
