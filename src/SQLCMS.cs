@@ -796,20 +796,25 @@ public class SQLCMS : System.Web.Services.WebService
         if (Settings.UserConfig.UserMode == 1)
         {
             SqlConnection cn = new SqlConnection(Settings.SQLConnectionString);
-            cn.Open();
-            SqlCommand cmd = new SqlCommand(Settings.DBRoleQuery, cn);
-            cmd.CommandTimeout = Settings.SQLServerCommandTimeOut;
-            SqlDataReader rdr = cmd.ExecuteReader();
-
             string ReceivedRoles = "";
-
-            while (rdr.Read())
+            try
             {
-                ReceivedRoles += rdr["CMS_ROLENAME"].ToString().Replace(",", ".") + ",";
+                cn.Open();
+                SqlCommand cmd = new SqlCommand(Settings.DBRoleQuery, cn);
+                cmd.CommandTimeout = Settings.SQLServerCommandTimeOut;
+                SqlDataReader rdr = cmd.ExecuteReader();
+
+                while (rdr.Read())
+                {
+                    ReceivedRoles += rdr["CMS_ROLENAME"].ToString().Replace(",", ".") + ",";
+                }
+                cmd.Dispose();
+                cmd = null;
             }
-            cn.Close();
-            cmd.Dispose();
-            cmd = null;
+            finally
+            {
+                cn.Close();
+            }
 
             ReceivedRoles = ReceivedRoles.Trim(new char[] { ',' });
 
