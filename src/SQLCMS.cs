@@ -1858,10 +1858,10 @@ public class SQLCMS : System.Web.Services.WebService
 
             if (clmn.IsForeignKey)
             {
-                clmn.Alias = alphabet[alias] + "";
-
                 if (alias == alphabet.Length)
                     break;
+
+                clmn.Alias = alphabet[alias] + "";
 
                 alias++;
 
