@@ -2789,10 +2789,11 @@ public class SQLCMS : System.Web.Services.WebService
         {
             int counter = 0;
 
-            while (rtn.Length >= 1 && (rtn.Substring(counter, 1) == "_" && counter < rtn.Length))
+            while (counter < rtn.Length && rtn.Substring(counter, 1) == "_")
                 counter++;
 
-            rtn = rtn.Substring(0, counter).ToLower() + rtn.Substring(counter, 1).ToUpper() + rtn.Substring(counter + 1).ToLower();
+            if (counter < rtn.Length)
+                rtn = rtn.Substring(0, counter).ToLower() + rtn.Substring(counter, 1).ToUpper() + rtn.Substring(counter + 1).ToLower();
 
 
 

@@ -123,12 +123,13 @@ public sealed class Utility
         else
         {
             int t = 0;
-            while ((_name.Length >= 1) && (_name.Substring(t, 1) == "_") && (t < _name.Length))
+            while ((t < _name.Length) && (_name.Substring(t, 1) == "_"))
             {
                 t++;
             }
 
-            _name = _name.Substring(0, t).ToLower() + _name.Substring(t, 1).ToUpper() + _name.Substring(t + 1).ToLower();
+            if (t < _name.Length)
+                _name = _name.Substring(0, t).ToLower() + _name.Substring(t, 1).ToUpper() + _name.Substring(t + 1).ToLower();
         }
 
         if (_name.ToCharArray()[0] >= '0' && _name.ToCharArray()[0] <= '9')
