@@ -207,7 +207,7 @@ public partial class publish : System.Web.UI.Page
                 File.WriteAllText(ApplicationObject.WebDirectory + "\\XML\\ProcedureConfiguration.config", xmlout);
 
                 //Generate View XML
-                Send("task",Trans.T(""));
+                Send("task",Trans.T("publish_generateviewsxml"));
                 xmlout = "";
                 xmlout = xmlout + "<ViewConfigurations>" + LS;
                 foreach (View view in V)
@@ -254,7 +254,7 @@ public partial class publish : System.Web.UI.Page
                 if (Settings.UserConfig.UserMode == 0)
                 {
                     /* Create Initial User File */
-                    Send("task",Trans.T(""));
+                    Send("task",Trans.T("publish_writinguserfile"));
                     XmlDocument UserDoc = new XmlDocument();
                     XmlNode UserRoot = UserDoc.CreateNode(XmlNodeType.Element, "", "Users", "");
 
@@ -574,12 +574,12 @@ public partial class publish : System.Web.UI.Page
                 if (!Warnings)
                 {
                     Response.Write("<script type=\"text/javascript\">parent.INSTALLER.Track(\"Install Complete\");</script>");
-                    Response.Write("<script type=\"text/javascript\">if (window.confirm('"+ Trans.T("publish_installed")+"')) parent.location.href='Login.aspx?task=logout';</script>");
+                    Response.Write("<script type=\"text/javascript\">if (window.confirm('"+ HttpUtility.JavaScriptStringEncode(Trans.T("publish_installed"))+"')) parent.location.href='Login.aspx?task=logout';</script>");
                 }
                 else
                 {
                     Response.Write("<script type=\"text/javascript\">parent.INSTALLER.Track(\"Install Complete (Warnings)\");</script>");
-                    Response.Write("<script type=\"text/javascript\">if (window.confirm('" + Trans.T("publish_installedwarning") + "')) parent.location.href='Login.aspx?task=logout';</script>");
+                    Response.Write("<script type=\"text/javascript\">if (window.confirm('" + HttpUtility.JavaScriptStringEncode(Trans.T("publish_installedwarning")) + "')) parent.location.href='Login.aspx?task=logout';</script>");
                 }
                 break;
             default:
