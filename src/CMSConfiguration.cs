@@ -26,6 +26,7 @@ public static class CMSConfiguration
     static List<PagePermission> _PagePermissions;
     static Translations _Translations;
     static List<ReportEntry> _Report;
+    static readonly object _ReportLock = new object();
     static Hashtable _UsersHashTable;
     public static string DefaultDatabase;
     #endregion
@@ -677,7 +678,12 @@ public static class CMSConfiguration
         {
             String data = "";
             data += Trans.T("reporting_csv_columns") + "," + Environment.NewLine;
-            foreach (CMSConfiguration.ReportEntry _reportentry in Report)
+            CMSConfiguration.ReportEntry[] _entries;
+            lock (_ReportLock)
+            {
+                _entries = Report.ToArray();
+            }
+            foreach (CMSConfiguration.ReportEntry _reportentry in _entries)
             {
                 data += _reportentry.Username.Replace(",", "") + "," + _reportentry.CreatedDate.ToLongTimeString().Replace(",", " ") + "," + _reportentry.Action.Replace(",", " ") + "," + _reportentry.Detail.Replace(",", " ") + "," + _reportentry.IPAddress + Environment.NewLine;
             }
@@ -737,7 +743,10 @@ public static class CMSConfiguration
         }
         
 
-        Report.Add(new CMSConfiguration.ReportEntry(Username, Trans.T(Action), Detail, _ipaddress));
+        lock (_ReportLock)
+        {
+            Report.Add(new CMSConfiguration.ReportEntry(Username, Trans.T(Action), Detail, _ipaddress));
+        }
 
     }
     #region Methods
@@ -749,12 +758,15 @@ public static class CMSConfiguration
     {
         get
         {
+            lock (_ReportLock)
+            {
             if (_Report == null)
             {
                 _Report = new List<ReportEntry>();
                 _Report.Add(new ReportEntry("System", Trans.T("reporting_started"), DateTime.Now.ToString(), ""));
             }
             return _Report;
+            }
         }
         set
         {

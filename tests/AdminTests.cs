@@ -150,6 +150,12 @@ public class AdminTests : IClassFixture<BuiltInSite>
         Admin("SetReporting", new { Active = true, Logins = true, View = true, Edit = true, Insert = true, Delete = true, Export = true, Execute = true });
         admin.Call("CMSServer.asmx", "UpdateRecord", new { TableName = "dbo.Roles", WHERE = "3", Columns = new[] { "RoleName" }, Values = new[] { "Viewer" } });
         Assert.Contains(Installer.Text("reporting_edit") + ",dbo.Roles", admin.Page("Admin/reporting.aspx?export=1"));
+        // the report is exported while another session's views are logged
+        var other = new Browser(site);
+        Assert.True(Installer.Login(other, "admin", "admin1"));
+        var views = System.Threading.Tasks.Task.Run(() => { for (int i = 0; i < 150; i++) other.Call("CMSServer.asmx", "GetTable", new { TableName = "dbo.Categories", Filter = "", Sort = "", PageNumber = 1, PageSize = 1 }); });
+        while (!views.IsCompleted) Assert.Equal(HttpStatusCode.OK, admin.Get("Admin/reporting.aspx?export=1").StatusCode);
+        Assert.Null(views.Exception);
 
         Assert.True(Admin("AddRole", new { RoleName = "Admin", IsAdmin = true, TableNames = new string[0], View = new string[0], Edit = new string[0], Insert = new string[0], Delete = new string[0],
             Detail = new string[0], Search = new string[0], ViewNames = new string[0], ViewView = new string[0], ViewDetail = new string[0], ViewSearch = new string[0],
