@@ -685,7 +685,7 @@ public static class CMSConfiguration
             }
             foreach (CMSConfiguration.ReportEntry _reportentry in _entries)
             {
-                data += _reportentry.Username.Replace(",", "") + "," + _reportentry.CreatedDate.ToLongTimeString().Replace(",", " ") + "," + _reportentry.Action.Replace(",", " ") + "," + _reportentry.Detail.Replace(",", " ") + "," + _reportentry.IPAddress + Environment.NewLine;
+                data += _reportentry.Username.Replace(",", "") + "," + _reportentry.CreatedDate.ToString().Replace(",", " ") + "," + _reportentry.Action.Replace(",", " ") + "," + _reportentry.Detail.Replace(",", " ") + "," + _reportentry.IPAddress + Environment.NewLine;
             }
 
             return data;
