@@ -132,7 +132,7 @@ public sealed class Utility
                 _name = _name.Substring(0, t).ToLower() + _name.Substring(t, 1).ToUpper() + _name.Substring(t + 1).ToLower();
         }
 
-        if (_name.ToCharArray()[0] >= '0' && _name.ToCharArray()[0] <= '9')
+        if (_name != "" && _name.ToCharArray()[0] >= '0' && _name.ToCharArray()[0] <= '9')
         {
             _name = "_" + _name;
         }
