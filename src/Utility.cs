@@ -215,7 +215,7 @@ public sealed class Utility
             case "real":
                 return DbType.Double;
             case "numeric":
-                return DbType.Double;
+                return DbType.Decimal;
             case "char":
             case "varchar":
             case "nchar":
