@@ -726,7 +726,7 @@ public sealed class Utility
             ret = ret + "var SQLCMS_Tracking_Enabled = " + Settings.TrackingEnabled.ToString().ToLower() + "; var Translations = {";
             foreach (TranslationsTranslationSetTranslation t in CMSConfiguration.TranslationsList.Where(p => p.Token.StartsWith("JS_")).ToList())
             {
-                ret = ret + t.Token + ":\"" + t.Value.Replace("\"", "\\\"") + "\",";
+                ret = ret + t.Token + ":\"" + HttpUtility.JavaScriptStringEncode(t.Value) + "\",";
             }
             ret = ret.Trim(',');
             ret += "};";
