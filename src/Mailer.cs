@@ -81,7 +81,8 @@ public class Mailer {
 		
 		try
         {
-			MailMessage msg = new MailMessage();
+			using (MailMessage msg = new MailMessage())
+			{
 			msg.IsBodyHtml = true;
 			msg.From = new MailAddress(From);
 			msg.To.Add(new MailAddress(To));
@@ -90,7 +91,8 @@ public class Mailer {
 			msg.Sender = new MailAddress(From);
 			
 			// smtp settings
-			System.Net.Mail.SmtpClient smtp = new SmtpClient();
+			using (System.Net.Mail.SmtpClient smtp = new SmtpClient())
+			{
 			smtp.Host = Settings.SMTPServer;
 			smtp.Port = Convert.ToInt32(Settings.SMTPPort);
 			smtp.DeliveryMethod = SmtpDeliveryMethod.Network;
@@ -100,6 +102,8 @@ public class Mailer {
 				smtp.Credentials = cred;
 			}
 			smtp.Send(msg);
+			}
+			}
 				
 		}
 		catch (Exception ex)
@@ -122,7 +126,8 @@ public class Mailer {
 
         try
         {
-            MailMessage msg = new MailMessage();
+            using (MailMessage msg = new MailMessage())
+            {
             msg.IsBodyHtml = true;
             msg.From = new MailAddress(From);
             msg.To.Add(new MailAddress(To));
@@ -132,7 +137,8 @@ public class Mailer {
             Attachment d = new Attachment(Attach, FileName);
             msg.Attachments.Add(d);
             // smtp settings
-            System.Net.Mail.SmtpClient smtp = new SmtpClient();
+            using (System.Net.Mail.SmtpClient smtp = new SmtpClient())
+            {
             smtp.Host = Settings.SMTPServer;
             smtp.Port = Convert.ToInt32(Settings.SMTPPort);
             smtp.DeliveryMethod = SmtpDeliveryMethod.Network;
@@ -143,6 +149,8 @@ public class Mailer {
                 smtp.Credentials = cred;
             }
             smtp.Send(msg);
+            }
+            }
 
         }
         catch (Exception ex)
