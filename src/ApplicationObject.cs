@@ -11,10 +11,12 @@ public class ApplicationObject {
     {
         get
         {
+            ApplicationReference.Lock();
             if (ApplicationReference["FileCollection"] == null)
             {
                 ApplicationReference["FileCollection"] = new Hashtable();
             }
+            ApplicationReference.UnLock();
             return (Hashtable)ApplicationReference["FileCollection"];
         }
         set { HttpContext.Current.Application["FileCollection"] = value; }
