@@ -1076,9 +1076,9 @@ public sealed class Utility
             res.Close();
             reader.Close();
         }
-        catch (Exception ex)
+        catch (Exception)
         {
-            strBuff = ex.Message;
+            strBuff = null;
         }
         return strBuff;
     }
