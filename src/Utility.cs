@@ -877,7 +877,7 @@ public sealed class Utility
     {
         TableConfigurations _TableConfigurations = new TableConfigurations();
         XmlSerializer sr = new XmlSerializer(typeof(TableConfigurations));
-        System.IO.FileStream fs = new System.IO.FileStream(ApplicationObject.WebDirectory + "\\XML\\TableConfiguration.config", System.IO.FileMode.Open);
+        System.IO.FileStream fs = new System.IO.FileStream(ApplicationObject.WebDirectory + "\\XML\\TableConfiguration.config", System.IO.FileMode.Open, System.IO.FileAccess.Read);
         System.IO.TextReader f = new System.IO.StreamReader(fs);
         fs.Position = 0;
         _TableConfigurations = (TableConfigurations)sr.Deserialize(f);
@@ -892,7 +892,7 @@ public sealed class Utility
     {
         Methods m = new Methods();
         XmlSerializer sr = new XmlSerializer(typeof(Methods));
-        System.IO.FileStream fs = new System.IO.FileStream(ApplicationObject.WebDirectory + "\\XML\\Methods.xml", System.IO.FileMode.Open);
+        System.IO.FileStream fs = new System.IO.FileStream(ApplicationObject.WebDirectory + "\\XML\\Methods.xml", System.IO.FileMode.Open, System.IO.FileAccess.Read);
         System.IO.TextReader f = new System.IO.StreamReader(fs);
         fs.Position = 0;
         m = (Methods)sr.Deserialize(f);
@@ -907,7 +907,7 @@ public sealed class Utility
     {
         ViewConfigurations _ViewConfigurations = new ViewConfigurations();
         XmlSerializer sr = new XmlSerializer(typeof(ViewConfigurations));
-        System.IO.FileStream fs = new System.IO.FileStream(ApplicationObject.WebDirectory + "\\XML\\ViewConfiguration.config", System.IO.FileMode.Open);
+        System.IO.FileStream fs = new System.IO.FileStream(ApplicationObject.WebDirectory + "\\XML\\ViewConfiguration.config", System.IO.FileMode.Open, System.IO.FileAccess.Read);
         System.IO.TextReader f = new System.IO.StreamReader(fs);
         fs.Position = 0;
         _ViewConfigurations = (ViewConfigurations)sr.Deserialize(f);
@@ -922,7 +922,7 @@ public sealed class Utility
     {
         ProcedureConfigurations _ProcedureConfigurations = new ProcedureConfigurations();
         XmlSerializer sr = new XmlSerializer(typeof(ProcedureConfigurations));
-        System.IO.FileStream fs = new System.IO.FileStream(ApplicationObject.WebDirectory + "\\XML\\ProcedureConfiguration.config", System.IO.FileMode.Open);
+        System.IO.FileStream fs = new System.IO.FileStream(ApplicationObject.WebDirectory + "\\XML\\ProcedureConfiguration.config", System.IO.FileMode.Open, System.IO.FileAccess.Read);
         System.IO.TextReader f = new System.IO.StreamReader(fs);
         fs.Position = 0;
         _ProcedureConfigurations = (ProcedureConfigurations)sr.Deserialize(f);
@@ -937,7 +937,7 @@ public sealed class Utility
     {
         Translations _Translations = new Translations();
         XmlSerializer sr = new XmlSerializer(typeof(Translations));
-        System.IO.FileStream fs = new System.IO.FileStream(ApplicationObject.WebDirectory + "\\XML\\Translations.xml", System.IO.FileMode.Open);
+        System.IO.FileStream fs = new System.IO.FileStream(ApplicationObject.WebDirectory + "\\XML\\Translations.xml", System.IO.FileMode.Open, System.IO.FileAccess.Read);
         System.IO.TextReader f = new System.IO.StreamReader(fs);
         fs.Position = 0;
         _Translations = (Translations)sr.Deserialize(f);
