@@ -148,9 +148,9 @@ public class MainScreenTests : IClassFixture<InstalledSite>
     [Fact]
     public void PanelSetsAreSavedAndDeleted()
     {
-        Cms("SavePanelSet", new { PanelSetName = "Stock", TableName = new[] { "dbo.Products" }, Filter = new[] { "" }, Sort = new[] { "" }, PageNumber = new[] { "1" },
+        Cms("SavePanelSet", new { PanelSetName = "Stock", TableName = new[] { "dbo.Products" }, Filter = new[] { "MT.[Code] = N'2\" pipe'" }, Sort = new[] { "" }, PageNumber = new[] { "1" },
             PageSize = new[] { "10" }, w = new[] { "700" }, h = new[] { "0" }, x = new[] { "10" }, y = new[] { "10" }, p = new[] { "t" } });
-        Assert.Contains("new PanelSet(\"Stock\"", alice.Page("GetSettings.aspx"));
+        Assert.Contains("new PanelSet(\"Stock\", new Array(\"dbo.Products\"), new Array(\"MT.[Code] = N'2\\\" pipe'\")", alice.Page("GetSettings.aspx"));
         Cms("DeletePanelSetItem", new { ItemName = "Stock" });
         Assert.DoesNotContain("new PanelSet(\"Stock\"", alice.Page("GetSettings.aspx"));
     }
@@ -158,12 +158,12 @@ public class MainScreenTests : IClassFixture<InstalledSite>
     [Fact]
     public void CustomActionsAreDeletedFromTheLast()
     {
-        Cms("SaveCustomAction", new { ActionName = "Count them", TargetName = "dbo.CountProducts", Param = "@CategoryID", ActionType = "1", TableName = "dbo.Categories", Column = "CategoryID" });
-        Assert.Contains("o.put(\"Count them\", c);", alice.Page("GetSettings.aspx"));
-        Assert.True(Cms("DeleteCustomAction", new { ItemName = "Count them" })["Response"]);
+        Cms("SaveCustomAction", new { ActionName = "Count \"them\"", TargetName = "dbo.CountProducts", Param = "@CategoryID", ActionType = "1", TableName = "dbo.Categories", Column = "CategoryID" });
+        Assert.Contains("o.put(\"Count \\\"them\\\"\", c);", alice.Page("GetSettings.aspx"));
+        Assert.True(Cms("DeleteCustomAction", new { ItemName = "Count \"them\"" })["Response"]);
         Assert.True(Cms("DeleteCustomAction", new { ItemName = "ProductsByCategory (CategoryID->@CategoryID)" })["Response"]);
         string script = alice.Page("GetSettings.aspx");
-        Assert.DoesNotContain("Count them", script);
+        Assert.DoesNotContain("Count \\\"them", script);
         Assert.DoesNotContain("ProductsByCategory (CategoryID->@CategoryID)", script);
         Assert.Contains("o.put(\"CountProducts (CategoryID->@CategoryID)\", c);", script);
     }
