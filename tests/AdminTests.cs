@@ -119,6 +119,8 @@ public class AdminTests : IClassFixture<BuiltInSite>
         Assert.True(Installer.Login(clerk, "clerk", "pw1"));
         Assert.True(clerk.Call("CMSServer.asmx", "GetTable", new { TableName = "dbo.Products", Filter = "", Sort = "", PageNumber = 1, PageSize = 10 })["IsError"]);
         Assert.Equal("RenderTable", clerk.Call("CMSServer.asmx", "GetTable", new { TableName = "dbo.Notes", Filter = "", Sort = "", PageNumber = 1, PageSize = 10 })["Handler"]);
+        Assert.True(clerk.Call("CMSServer.asmx", "GetLookupList", new { TableName = "dbo.Products", KeyField = "ProductID", DisplayField = "ProductName", PageNumber = 1, PageSize = 10, WHERE = "" })["IsError"]);
+        Assert.Equal("RenderLookupList", clerk.Call("CMSServer.asmx", "GetLookupList", new { TableName = "dbo.Categories", KeyField = "CategoryID", DisplayField = "CategoryName", PageNumber = 1, PageSize = 10, WHERE = "" })["Handler"]);
         Assert.Equal(Installer.Text("accessdenied"), clerk.Page("CustomPages/Example%20Page.aspx"));
         Assert.Contains("Example page", admin.Page("CustomPages/Example%20Page.aspx"));
         var sent = clerk.Get("Admin/admin.aspx");
