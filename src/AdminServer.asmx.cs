@@ -425,7 +425,7 @@ public class AdminServer : WSBase {
                 t += "<table class=\"tblInstall\" id=\"tblColumns\">";
                 t += "<tr class=\"nodrop\" class=\"nodrag\"><th>" + Trans.T("tablename") + "</th><th>" + Trans.T("show") + "</th><th>" + Trans.T("detail") + "</th><th>" + Trans.T("validate") + "</th><th>" + Trans.T("display") + "</th><th>" + Trans.T("edit") + "</th><th>" + Trans.T("search") + "</th></tr>";
                 intRow = 0;
-                foreach (TableConfigurationsTableColumn _col in _tbl.Columns.OrderBy(p => p.SortOrder)) {
+                foreach (TableConfigurationsTableColumn _col in _tbl.Columns.OrderBy(p => Convert.ToInt32(p.SortOrder))) {
                     t += "<tr id=\"colind_" + intRow + "\"><td><input type=\"hidden\" id=\"txtColumnName_" + intRow + "\" value=\"" + _col.ColumnName + "\"/><input type=\"hidden\" id=\"txtDataType_" + intRow + "\" value=\"" + _col.DataType + "\"/><input type=\"text\" id=\"txtDisplayAs_" + intRow + "\" value=\"" + _col.DisplayAs + "\"/></td>";
                     t += "<td>" + CheckBox("chkIncludeDisplay_" + intRow, _col.IncludeDisplay) + "</td>";
                     t += "<td>" + CheckBox("chkIncludeDetail_" + intRow, _col.IncludeDetail) + "</td>";

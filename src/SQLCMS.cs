@@ -2176,7 +2176,7 @@ public class SQLCMS : System.Web.Services.WebService
     {
         string o = "";
 
-        List<TableConfigurationsTableColumn> Columns = CurrentTable.Columns.OrderBy(p => p.SortOrder).ToList();
+        List<TableConfigurationsTableColumn> Columns = CurrentTable.Columns.OrderBy(p => Convert.ToInt32(p.SortOrder)).ToList();
 
         o += "c=new TableConfig(\"" + CurrentTable.TableName + "\",\"" + HttpUtility.HtmlEncode(CurrentTable.DisplayName.Replace(",", " ").Replace("'", "''"))
         + "\",\"\",\"\",1," + CurrentTable.PageSize + ",1,";

@@ -90,12 +90,14 @@ public class AdminTests : IClassFixture<BuiltInSite>
         Assert.Contains("nosuch", (string)Admin("ExecuteQuery", new { Query = "SELECT * FROM nosuch" }));
         Assert.StartsWith("ALTER PROCEDURE [dbo].[ProductsByCategory]", (string)Admin("GetAlterText", new { ObjectName = "proc|dbo.ProductsByCategory" }));
 
-        Admin("ExecuteQuery", new { Query = "CREATE TABLE dbo.Extra (ExtraID int IDENTITY(1,1) PRIMARY KEY, Label nvarchar(50) NULL, CategoryID int NULL REFERENCES dbo.Categories(CategoryID))" });
+        Admin("ExecuteQuery", new { Query = "CREATE TABLE dbo.Extra (ExtraID int IDENTITY(1,1) PRIMARY KEY, Label nvarchar(50) NULL, CategoryID int NULL REFERENCES dbo.Categories(CategoryID), C1 int NULL, C2 int NULL, C3 int NULL, C4 int NULL, C5 int NULL, C6 int NULL, C7 int NULL, C8 int NULL)" });
         Assert.Contains("dbo.Extra", string.Join(" ", Browser.Strings(Admin("Rescan"))));
         string script = admin.Page("GetSettings.aspx");
         int extra = script.IndexOf("c=new TableConfig(\"dbo.Extra\"");
         Assert.True(extra >= 0);
         Assert.Contains("\"A_CategoryName\"", script.Substring(extra, script.IndexOf("o.put(\"dbo.Extra\"", extra) - extra));
+        Assert.True(script.IndexOf("\"C7\"", extra) < script.IndexOf("\"C8\"", extra));
+        Assert.Contains("id=\"txtColumnName_10\" value=\"C8\"", (string)Admin("GetConfigSection", new { ObjectType = "table", ObjectName = "dbo.Extra", SectionName = "Columns" }));
         Admin("ExecuteQuery", new { Query = "DROP TABLE dbo.Extra" });
         Admin("Rescan");
         Assert.DoesNotContain("c=new TableConfig(\"dbo.Extra\"", admin.Page("GetSettings.aspx"));
