@@ -957,10 +957,8 @@ public class AdminServer : WSBase {
 
         if (_col.Alias == "") {
             int intAliasCounter = 0;
-            foreach (TableConfigurationsTableColumn _checkcol in _tblConfig.Columns) {
-                if (_checkcol.Alias != "") {
-                    intAliasCounter += 1;
-                }
+            while (_tblConfig.Columns.Any(p => p.Alias == "ABCDEFGHIJKLMNOPQRSTUVWXYZ".Substring(intAliasCounter, 1))) {
+                intAliasCounter += 1;
             }
             _col.Alias =  "ABCDEFGHIJKLMNOPQRSTUVWXYZ".Substring(intAliasCounter,1);
         }

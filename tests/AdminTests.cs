@@ -98,6 +98,12 @@ public class AdminTests : IClassFixture<BuiltInSite>
         Assert.Contains("\"A_CategoryName\"", script.Substring(extra, script.IndexOf("o.put(\"dbo.Extra\"", extra) - extra));
         Assert.True(script.IndexOf("\"C7\"", extra) < script.IndexOf("\"C8\"", extra));
         Assert.Contains("id=\"txtColumnName_10\" value=\"C8\"", (string)Admin("GetConfigSection", new { ObjectType = "table", ObjectName = "dbo.Extra", SectionName = "Columns" }));
+        Admin("SaveLinkedTable", new { LinkedTableIndex = -1, SourceTable = "dbo.Extra", SourceColumn = "C1", TargetTable = "dbo.Categories", TargetColumn = "CategoryID", DisplayColumn = "CategoryName" });
+        Admin("DeleteLinkedTable", new { ObjType = "table", Index = 0, ObjectName = "dbo.Extra" });
+        Assert.Equal("OK", Admin("SaveLinkedTable", new { LinkedTableIndex = -1, SourceTable = "dbo.Extra", SourceColumn = "C2", TargetTable = "dbo.Categories", TargetColumn = "CategoryID", DisplayColumn = "CategoryName" }));
+        script = admin.Page("GetSettings.aspx");
+        extra = script.IndexOf("c=new TableConfig(\"dbo.Extra\"");
+        Assert.Contains("\"A_CategoryName\"", script.Substring(extra, script.IndexOf("o.put(\"dbo.Extra\"", extra) - extra));
         Admin("ExecuteQuery", new { Query = "DROP TABLE dbo.Extra" });
         Admin("Rescan");
         Assert.DoesNotContain("c=new TableConfig(\"dbo.Extra\"", admin.Page("GetSettings.aspx"));
