@@ -326,7 +326,7 @@ public class AdminServer : WSBase {
         string newObjectName = _selectDetails[1].Replace("[", "").Replace("]", "");
         string[] objectTypeAndName = newObjectName.Split(new char[] { '.' });
         string definition = SQLCMSDA.GetDefinition(objectTypeAndName[0], objectTypeAndName[1]);
-        return definition.Replace("CREATE", "ALTER");
+        return new Regex("CREATE").Replace(definition, "ALTER", 1);
     }
 
     [WebMethod(true)]

@@ -89,6 +89,9 @@ public class AdminTests : IClassFixture<BuiltInSite>
         Assert.Contains("Chai", (string)Admin("ExecuteQuery", new { Query = "SELECT TOP 3 ProductID, ProductName FROM dbo.Products ORDER BY ProductID" }));
         Assert.Contains("nosuch", (string)Admin("ExecuteQuery", new { Query = "SELECT * FROM nosuch" }));
         Assert.StartsWith("ALTER PROCEDURE [dbo].[ProductsByCategory]", (string)Admin("GetAlterText", new { ObjectName = "proc|dbo.ProductsByCategory" }));
+        Admin("ExecuteQuery", new { Query = "CREATE PROCEDURE dbo.Scratch AS BEGIN CREATE TABLE #t (i int); SELECT 1 AS One; END" });
+        Assert.Equal("ALTER PROCEDURE dbo.Scratch AS BEGIN CREATE TABLE #t (i int); SELECT 1 AS One; END", (string)Admin("GetAlterText", new { ObjectName = "proc|dbo.Scratch" }));
+        Admin("ExecuteQuery", new { Query = "DROP PROCEDURE dbo.Scratch" });
 
         Admin("ExecuteQuery", new { Query = "CREATE TABLE dbo.Extra (ExtraID int IDENTITY(1,1) PRIMARY KEY, Label nvarchar(50) NULL, CategoryID int NULL REFERENCES dbo.Categories(CategoryID), C1 int NULL, C2 int NULL, C3 int NULL, C4 int NULL, C5 int NULL, C6 int NULL, C7 int NULL, C8 int NULL)" });
         Assert.Contains("dbo.Extra", string.Join(" ", Browser.Strings(Admin("Rescan"))));
