@@ -125,9 +125,9 @@ public class AdminServer : WSBase {
         }
         string MT = MethodType;
         if (MT.ToLower() == "executemethods") {
-            MT = "EditMethods";
+            MT = "Edit";
         }
-        List<MethodsMethod> _M = CMSConfiguration.Methods.Method.Where(p => p.type == MethodType && ("," + p.AppliesToTypes + ",").IndexOf("," + DataType.ToLower() + ",") != -1).ToList();
+        List<MethodsMethod> _M = CMSConfiguration.Methods.Method.Where(p => p.type == MT && ("," + p.AppliesToTypes + ",").IndexOf("," + DataType.ToLower() + ",") != -1).ToList();
 
         string _prompt = "<div style=\"width:500px\"><div class=\"Header\">" + Trans.T("method_" + MethodType.ToLower()) + ": " + DataType + "</div>";
         _prompt += "<table cellpadding=\"2px\" style=\"width:500px\"><tr><th>" + Trans.T("method") + "</th><th>" + Trans.T("expression") + "</th><th>" + Trans.T("notes") + "</th></tr>";
