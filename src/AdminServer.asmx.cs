@@ -569,7 +569,7 @@ public class AdminServer : WSBase {
                 if (LinkedTableIndex > -1) {
                     _lnk = _tbl.LinkedTables[LinkedTableIndex];
                     _lnkTbl = CMSConfiguration.TableConfigurations.Table.FirstOrDefault(p => p.TableName == _lnk.ForeignTable);
-                    if (_lnkTbl == null && CMSConfiguration.ViewConfigurations != null) {
+                    if (_lnkTbl == null && CMSConfiguration.ViewConfigurations.View != null) {
                         _lnkView = CMSConfiguration.ViewConfigurations.View.FirstOrDefault(p => p.ViewName == _lnk.ForeignTable);
                     }
                 }
@@ -646,7 +646,8 @@ public class AdminServer : WSBase {
                     if (_lnkTbl == null && CMSConfiguration.ViewConfigurations.View != null) {
                         _lnkView = CMSConfiguration.ViewConfigurations.View.FirstOrDefault(p => p.ViewName == _lut.ForeignTable);
                     }
-                } else {
+                }
+                if (_lnkTbl == null && _lnkView == null) {
                     _lnkTbl = CMSConfiguration.TableConfigurations.Table.First();
                 }
                 t += "<table class=\"tblInstall\">";
