@@ -1063,9 +1063,12 @@ public class AdminServer : WSBase {
         _tbl.QueryTables = WS.GenerateTables(_tbl);
         _tbl.QueryFields = WS.GenerateFields(_tbl);
 
-        WS.CreateUpdateProc(_tbl);
-        WS.CreateInsertProc(_tbl);
-        WS.Dispose();
+        try {
+            WS.CreateUpdateProc(_tbl);
+            WS.CreateInsertProc(_tbl);
+        } finally {
+            WS.Dispose();
+        }
 
         SaveConfiguration(CMSConfiguration.TableConfigurations);
     }
@@ -1333,20 +1336,26 @@ public class AdminServer : WSBase {
             System.Data.SqlClient.SqlConnection conn = new System.Data.SqlClient.SqlConnection(Settings.SQLConnectionString);
             conn.Open();
             string name;
-            foreach (string proc in s)
+            try
             {
-                name = proc;
-                if (name.IndexOf(".") != -1)
+                foreach (string proc in s)
                 {
-                    name = name.Substring(name.IndexOf(".") + 1);
-                }
-                if (name.StartsWith(Settings.ProcedurePrefix))
-                {
-                    SQLCMSDA.DropProcedure(proc, conn);
+                    name = proc;
+                    if (name.IndexOf(".") != -1)
+                    {
+                        name = name.Substring(name.IndexOf(".") + 1);
+                    }
+                    if (name.StartsWith(Settings.ProcedurePrefix))
+                    {
+                        SQLCMSDA.DropProcedure(proc, conn);
+                    }
                 }
             }
-            conn.Close();
-            conn.Dispose();
+            finally
+            {
+                conn.Close();
+                conn.Dispose();
+            }
         }
         File.Delete(ApplicationObject.WebDirectory + "\\XML/SetupLog.txt");
 
