@@ -68,7 +68,7 @@ public class MainScreenTests : IClassFixture<InstalledSite>
         var dated = Cms("GetTable", new { TableName = "dbo.Products", Filter = "MT.[Added] >= SQLCMSDATE(datetime," + (long)new DateTime(2024, 3, 1).UnixTicks() + ")", Sort = "MT.[Added] ASC", PageNumber = 1, PageSize = 10 });
         Assert.Equal(4, dated["TotalRows"]);
         string longFilter = string.Join(" AND ", Enumerable.Repeat("MT.[UnitPrice] > 0", 250)) + " AND MT.[ProductName] = N'Chai'";
-        Assert.Equal(1, Cms("GetTable", new { TableName = "dbo.Products", Filter = longFilter, Sort = "", PageNumber = 1, PageSize = 10 })["TotalRows"]);
+        Assert.Equal(Installer.Text("filtertoolong"), Cms("GetTable", new { TableName = "dbo.Products", Filter = longFilter, Sort = "", PageNumber = 1, PageSize = 10 })["Response"]);
 
         var notes = Cms("GetTable", new { TableName = "dbo.Notes", Filter = "MT.[Author] = N'bob'", Sort = "", PageNumber = 1, PageSize = 10 });
         Assert.Equal(2, notes["TotalRows"]);
