@@ -1338,18 +1338,18 @@ public class AdminServer : WSBase {
             string name;
             try
             {
-                foreach (string proc in s)
+            foreach (string proc in s)
+            {
+                name = proc;
+                if (name.IndexOf(".") != -1)
                 {
-                    name = proc;
-                    if (name.IndexOf(".") != -1)
-                    {
-                        name = name.Substring(name.IndexOf(".") + 1);
-                    }
-                    if (name.StartsWith(Settings.ProcedurePrefix))
-                    {
-                        SQLCMSDA.DropProcedure(proc, conn);
-                    }
+                    name = name.Substring(name.IndexOf(".") + 1);
                 }
+                if (name.StartsWith(Settings.ProcedurePrefix))
+                {
+                    SQLCMSDA.DropProcedure(proc, conn);
+                }
+            }
             }
             finally
             {
