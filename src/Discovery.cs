@@ -487,6 +487,7 @@ using System.IO;
                 }
                 Parameter pTemp = new Parameter(dr["COLUMN_NAME"].ToString(), ref proc);
                 pTemp.DataType = dr["TYPE_NAME"].ToString();
+                pTemp.DefaultValue = dr["COLUMN_DEF"].ToString();
                 pTemp.HasDefault = dr["COLUMN_DEF"].ToString() != "" ? true : false;
                 pTemp.Length = Convert.ToInt32(dr["LENGTH"]);
                 pTemp.Nullable = Convert.ToBoolean(dr["NULLABLE"].ToString() == "1" ? true : false);

@@ -384,6 +384,7 @@ public static partial class SQLCMSDA
                         {
                             if (Convert.ToBoolean(param.HasDefault.ToLower()))
                             {
+                                continue;
                             }
                             else
                             {
@@ -507,7 +508,7 @@ public static partial class SQLCMSDA
                             break;
                         }
                     }
-                    outputParameterHTML += "<div><b>" + paramNameDisplay + "</b> :" + param.Value.ToString() + "</div>";
+                    outputParameterHTML += "<div><b>" + paramNameDisplay + "</b> :" + HttpUtility.HtmlEncode(param.Value.ToString()) + "</div>";
                     outParameterCount++;
                     break;
             }

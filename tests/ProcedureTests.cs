@@ -31,13 +31,15 @@ public class ProcedureTests : IClassFixture<Database>
                 try { new SqlCommand("DROP PROCEDURE " + proc, con).ExecuteNonQuery(); } catch (SqlException) { }
                 new SqlCommand(File.ReadAllText(file, Encoding.UTF8).Replace("CMS_", Settings.ProcedurePrefix), con).ExecuteNonQuery();
             }
+            try { new SqlCommand("DROP PROCEDURE dbo.Label", con).ExecuteNonQuery(); } catch (SqlException) { }
+            new SqlCommand("CREATE PROCEDURE dbo.Label @Name nvarchar(20) = N'none', @Text nvarchar(40) OUTPUT AS BEGIN SET @Text = N'<' + @Name + N'>'; END", con).ExecuteNonQuery();
         }
         string warning;
         var tables = new[] { "dbo.Categories", "dbo.Products", "dbo.Notes" }.Select(Discovery.GetTable).ToList();
         File.WriteAllText(Path.Combine(db.Dir, "XML", "TableConfiguration.config"),
             "<TableConfigurations>" + string.Concat(tables.Select(t => "<Table>" + access.XMLTABLE(t, out warning) + "</Table>")) + "</TableConfigurations>");
         File.WriteAllText(Path.Combine(db.Dir, "XML", "ProcedureConfiguration.config"),
-            "<ProcedureConfigurations><Proc>" + access.XMLPROC(Discovery.GetProcedure("dbo.CountProducts"), tables, out warning) + "</Proc></ProcedureConfigurations>");
+            "<ProcedureConfigurations>" + string.Concat(new[] { "dbo.CountProducts", "dbo.Label" }.Select(p => "<Proc>" + access.XMLPROC(Discovery.GetProcedure(p), tables, out warning) + "</Proc>")) + "</ProcedureConfigurations>");
         CMSConfiguration.GlobalCache.Remove("TableConfigurations");
         CMSConfiguration.GlobalCache.Remove("ProcedureConfigurations");
     }
@@ -138,6 +140,7 @@ public class ProcedureTests : IClassFixture<Database>
 
         string html = SQLCMSDA.ExecuteProcedure("dbo.CountProducts", new[] { "@CategoryID" }, new[] { "2" }, null);
         Assert.Contains(":3</div>", html);
+        Assert.Contains("Text</b> :&lt;none&gt;</div>", SQLCMSDA.ExecuteProcedure("dbo.Label", new[] { "@Name" }, new[] { "" }, null));
 
         Assert.Contains("CREATE PROCEDURE [dbo].[CountProducts]", SQLCMSDA.GetDefinition("dbo", "CountProducts"));
     }
