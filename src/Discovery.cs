@@ -294,13 +294,13 @@ using System.IO;
             
             foreach (DataRow dr in Discovery.ForeignKeys.Rows)
             {
-                if (dr["TABLE_NAME"].ToString() == t.Name)
+                if (dr["TABLE_SCHEMA"].ToString() == t.Schema && dr["TABLE_NAME"].ToString() == t.Name)
                 {
                     LinkedTable lt = new LinkedTable();
                     lt.SourceColumn = dr["COLUMN_NAME"].ToString();
                     lt.TargetColumn = dr["REFERENCED_COLUMN_NAME"].ToString();
                     lt.TargetTable = EnclosedString(dr["REFERENCED_TABLE_SCHEMA"].ToString() + "." + dr["REFERENCED_TABLE_NAME"].ToString());
-                    lt.DisplayColumn = GetDisplayColumn(dr["REFERENCED_TABLE_NAME"].ToString(), out lt.DisplayColumnDataType);
+                    lt.DisplayColumn = GetDisplayColumn(dr["REFERENCED_TABLE_SCHEMA"].ToString(), dr["REFERENCED_TABLE_NAME"].ToString(), out lt.DisplayColumnDataType);
                     t.LinkedTables.Add(lt);
                     t.Columns.Find(delegate(Column p) { return p.Name == lt.SourceColumn; }).IsForeignKey = true;
                 }
@@ -313,7 +313,7 @@ using System.IO;
             return t;
         }
 
-        static private string GetDisplayColumn(string tableName, out string DataType)
+        static private string GetDisplayColumn(string tableOwner, string tableName, out string DataType)
         {
             SqlConnection conn = new SqlConnection(Settings.SQLConnectionString);
             
@@ -323,7 +323,9 @@ using System.IO;
             cmd.CommandTimeout = Settings.SQLServerCommandTimeOut;
             cmd.CommandType = CommandType.StoredProcedure;
             SqlParameter sparam = new SqlParameter("@table_name", tableName);
+            SqlParameter sparam2 = new SqlParameter("@table_owner", tableOwner);
             cmd.Parameters.Add(sparam);
+            cmd.Parameters.Add(sparam2);
             SqlDataAdapter ad = new SqlDataAdapter(cmd);
             DataTable dt = new DataTable();
             ad.Fill(dt);
@@ -377,8 +379,9 @@ using System.IO;
                 cmd.CommandTimeout = Settings.SQLServerCommandTimeOut;
                 cmd.CommandType = CommandType.StoredProcedure;
                 SqlDataAdapter ad = new SqlDataAdapter(cmd);
-                _fkeys = new DataTable();
-                ad.Fill(_fkeys);
+                DataTable fkeys = new DataTable();
+                ad.Fill(fkeys);
+                _fkeys = fkeys;
                 conn.Close();
                 conn.Dispose();
 
