@@ -562,7 +562,7 @@ using System.IO;
             
             ad.Dispose();
             tableNames = tableNames.Trim('|');
-            return tableNames.Split('|');
+            return tableNames.Split(new char[] { '|' }, StringSplitOptions.RemoveEmptyEntries);
         }
 
         /// <summary>
@@ -587,7 +587,7 @@ using System.IO;
             }
 
             tableNames = tableNames.Trim('|');
-            return tableNames.Split('|');
+            return tableNames.Split(new char[] { '|' }, StringSplitOptions.RemoveEmptyEntries);
         }
 
         /// <summary>
@@ -612,7 +612,7 @@ using System.IO;
             }
 
             procNames = procNames.Trim('|');
-            return procNames.Split('|');
+            return procNames.Split(new char[] { '|' }, StringSplitOptions.RemoveEmptyEntries);
         }
         #endregion
     }
@@ -693,6 +693,8 @@ using System.IO;
         public List<LinkedTable> LinkedTables;
         public Procedure(string Schema, string Name)
         {
+            this.Schema = Schema;
+            this.Name = Name;
             Parameters = new List<Parameter>();
             LinkedTables = new List<LinkedTable>();
         }
