@@ -551,7 +551,15 @@ public static partial class SQLCMSDA
         SqlDataAdapter da;
         DataSet output = new DataSet();
         da = new SqlDataAdapter(cmd);
-        da.Fill(output);
+        try
+        {
+            da.Fill(output);
+        }
+        catch
+        {
+            con.Dispose();
+            throw;
+        }
 
         int outParameterCount = 0;
         string outputParameterHTML = "";
@@ -643,6 +651,7 @@ public static partial class SQLCMSDA
         DataTable dt = TableRowGetNoKey(Table, WHERE);
         if (dt.Rows.Count == 0)
         {
+            con.Dispose();
             throw new Exception(Trans.T("rownotfound"));
         }
         DataRow row = dt.Rows[0];
@@ -807,6 +816,7 @@ public static partial class SQLCMSDA
         DataTable dt = TableGetNoKey(Table, "", WHERE, 0, 10, out rows);
         if (rows > 1)
         {
+            con.Dispose();
             throw new Exception(Trans.T("multiplerowerror"));
         }
         else
@@ -907,6 +917,8 @@ public static partial class SQLCMSDA
         da.Fill(output);
         if (output.Tables[0].Rows.Count == 0)
         {
+            cmd.Dispose();
+            con.Dispose();
             throw new Exception(Trans.T("rownotfound"));
         }
         byte[] ret = null;
