@@ -56,6 +56,11 @@ public partial class BinaryServer : System.Web.UI.Page
             string PrimaryKey = Request.QueryString["pk"].ToString();
             string Column = Request.QueryString["col"].ToString();
             string ColumnType = Request.QueryString["type"].ToLower();
+            CMSConfiguration.TablePermission Permission = CMSConfiguration.GetTablePermissions(TableName, SessionObject.User.Roles);
+            if (!Permission.View)
+            {
+                throw new Exception("Permission Denied");
+            }
             byte[] Contents = SQLCMSDA.GetBinaryFromTable(TableName, PrimaryKey, Column);
             if (ColumnType == "image")
             {
@@ -100,7 +105,13 @@ public partial class BinaryServer : System.Web.UI.Page
         }
         else
         {
-            string FilePath = Server.MapPath(Request.QueryString["path"].ToString());
+            string FilePath = System.IO.Path.GetFullPath(Server.MapPath(Request.QueryString["path"].ToString()).Replace('\\', '/'));
+            string WebRoot = System.IO.Path.GetFullPath(ApplicationObject.WebDirectory).TrimEnd('/', '\\').ToLower() + System.IO.Path.DirectorySeparatorChar;
+            // a file of the site, and none that the web server refuses to serve: its settings (.config) and code (.cs)
+            if (!FilePath.ToLower().StartsWith(WebRoot) || FilePath.ToLower().EndsWith(".config") || FilePath.ToLower().EndsWith(".cs"))
+            {
+                throw new Exception("Permission Denied");
+            }
             string ColumnType = Request.QueryString["type"].ToLower();
             byte[] Contents = File.ReadAllBytes(FilePath);
             if (ColumnType == "image")

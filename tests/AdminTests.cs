@@ -134,12 +134,15 @@ public class AdminTests : IClassFixture<BuiltInSite>
         Assert.Equal("RenderLookupList", clerk.Call("CMSServer.asmx", "GetLookupList", new { TableName = "dbo.Categories", KeyField = "CategoryID", DisplayField = "CategoryName", PageNumber = 1, PageSize = 10, WHERE = "" })["Handler"]);
         Assert.Equal(Installer.Text("accessdenied"), clerk.Page("CustomPages/Example%20Page.aspx"));
         Assert.Contains("Example page", admin.Page("CustomPages/Example%20Page.aspx"));
+        string picture = "BinaryServer.aspx?tbl=dbo.Products&pk=1&col=Picture&type=file&mimetype=application/octet-stream&filename=p.bin";
+        Assert.Empty(clerk.Get(picture).Content.ReadAsByteArrayAsync().Result);
         var sent = clerk.Get("Admin/admin.aspx");
         Assert.Equal(HttpStatusCode.Found, sent.StatusCode);
         Assert.Contains("Login.aspx", sent.Headers.Location.ToString());
 
         Assert.Equal("RoleUpdated", Role("UpdateRole", "Clerks", productsVisible: true));
         Assert.Equal("RenderTable", clerk.Call("CMSServer.asmx", "GetTable", new { TableName = "dbo.Products", Filter = "", Sort = "", PageNumber = 1, PageSize = 10 })["Handler"]);
+        Assert.Equal(8, clerk.Get(picture).Content.ReadAsByteArrayAsync().Result.Length);
 
         Assert.Equal("UserDeleted", Admin("DeleteUser", new { Username = "clerk" })["Handler"]);
         Assert.False(Installer.Login(new Browser(site), "clerk", "pw1"));

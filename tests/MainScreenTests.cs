@@ -145,6 +145,8 @@ public class MainScreenTests : IClassFixture<InstalledSite>
         Assert.Equal("image/jpeg", image.Content.Headers.ContentType.MediaType);
         byte[] bytes = image.Content.ReadAsByteArrayAsync().Result;
         Assert.Equal(new byte[] { 0xFF, 0xD8 }, bytes.Take(2));
+        Assert.Equal("image/jpeg", alice.Get("BinaryServer.aspx?path=img/noimage.jpg&type=image&thumb=false").Content.Headers.ContentType.MediaType);
+        Assert.Empty(alice.Get("BinaryServer.aspx?path=XML/SiteConfig.config&type=file&mimetype=text/plain&filename=s.txt").Content.ReadAsByteArrayAsync().Result);
     }
 
     [Fact]
