@@ -12,6 +12,10 @@ public partial class upload : System.Web.UI.Page
 {
     protected void Page_Load(object sender, EventArgs e)
     {
+        if (!SessionObject.LoggedIn)
+        {
+            Response.End();
+        }
         try
         {
             string Path = "";
@@ -41,19 +45,28 @@ public partial class upload : System.Web.UI.Page
                 if (Path.ToLower() != "database")
                 {
                     string ServerPath = HttpContext.Current.Server.MapPath(Path);
-                    FileStream fs = new FileStream(ServerPath + "\\" + FileObj.FileName.Substring(FileObj.FileName.LastIndexOf("\\") + 1), FileMode.CreateNew);
-                    BinaryWriter bw = new BinaryWriter(fs);
-                    bw.Write(FileObj.FileContents);
-                    bw.Close();
-                    fs.Close();
+                    string FilePath = System.IO.Path.GetFullPath((ServerPath + "\\" + FileObj.FileName.Substring(FileObj.FileName.LastIndexOf("\\") + 1)).Replace('\\', '/'));
+                    string WebRoot = System.IO.Path.GetFullPath(ApplicationObject.WebDirectory).TrimEnd('/', '\\').ToLower() + System.IO.Path.DirectorySeparatorChar;
+                    // into a folder of the site, but not among its settings (XML) or code (bin), and no file that the server runs or reads as settings
+                    if (!FilePath.ToLower().StartsWith(WebRoot) || FilePath.ToLower().StartsWith(WebRoot + "xml" + System.IO.Path.DirectorySeparatorChar) || FilePath.ToLower().StartsWith(WebRoot + "bin" + System.IO.Path.DirectorySeparatorChar)
+                        || System.Text.RegularExpressions.Regex.IsMatch(FilePath.ToLower(), @"\.(aspx|asmx|ashx|asax|ascx|master|config)$"))
+                    {
+                        throw new Exception("Permission Denied");
+                    }
+                    using (FileStream fs = new FileStream(FilePath, FileMode.CreateNew))
+                    {
+                        BinaryWriter bw = new BinaryWriter(fs);
+                        bw.Write(FileObj.FileContents);
+                        bw.Close();
+                    }
                 }
             }
+            Response.Write("Uploaded");
         }
         catch (Exception ex)
         {
             SendError(ex);
         }
-        Response.Write("Uploaded");
         Response.End();
     }
 

@@ -147,6 +147,18 @@ public class MainScreenTests : IClassFixture<InstalledSite>
         Assert.Equal(new byte[] { 0xFF, 0xD8 }, bytes.Take(2));
         Assert.Equal("image/jpeg", alice.Get("BinaryServer.aspx?path=img/noimage.jpg&type=image&thumb=false").Content.Headers.ContentType.MediaType);
         Assert.Empty(alice.Get("BinaryServer.aspx?path=XML/SiteConfig.config&type=file&mimetype=text/plain&filename=s.txt").Content.ReadAsByteArrayAsync().Result);
+
+        string ToFolder(Browser browser, string name)
+        {
+            var form = new MultipartFormDataContent();
+            form.Add(new ByteArrayContent(big), "file", name);
+            return browser.Post("upload.aspx?Path=img/", form);
+        }
+        Assert.Equal("Uploaded", ToFolder(alice, "pears.bin"));
+        Assert.Equal(big, File.ReadAllBytes(Path.Combine(site.Dir, "img", "pears.bin")));
+        Assert.NotEqual("Uploaded", ToFolder(alice, "pears.bin"));
+        Assert.NotEqual("Uploaded", ToFolder(new Browser(site), "stranger.bin"));
+        Assert.False(File.Exists(Path.Combine(site.Dir, "img", "stranger.bin")));
     }
 
     [Fact]
