@@ -90,7 +90,7 @@ public class Global : System.Web.HttpApplication
     
     void Application_PreRequestHandlerExecute(object sender, EventArgs e)
     {
-        String _path = Request.RawUrl.ToLower();
+        String _path = Request.FilePath.ToLower();
         if (_path.IndexOf("custompages/") != -1 || _path.IndexOf("/subpages/") != -1)
         {
             System.Text.RegularExpressions.Regex _regex = new System.Text.RegularExpressions.Regex("(.aspx|.html|.htm|.pl|.cgi|.php|.asp|.cfm|.cfml|.jsp)");
@@ -112,7 +112,7 @@ public class Global : System.Web.HttpApplication
                 if (_path.IndexOf("/subpages/") == -1)
                 {
                     int i = _path.IndexOf("custompages/") + 12;
-                    String _pagename = HttpUtility.UrlDecode(Request.RawUrl.Substring(i));
+                    String _pagename = Request.FilePath.Substring(i);
                     _pagename = _pagename.Substring(0, _pagename.LastIndexOf("."));
 
                     CMSConfiguration.PagePermission _pagepermissions = CMSConfiguration.GetPagePermissions(_pagename, SessionObject.User.Roles);

@@ -133,7 +133,14 @@ public class AdminTests : IClassFixture<BuiltInSite>
         Assert.True(clerk.Call("CMSServer.asmx", "GetLookupList", new { TableName = "dbo.Products", KeyField = "ProductID", DisplayField = "ProductName", PageNumber = 1, PageSize = 10, WHERE = "" })["IsError"]);
         Assert.Equal("RenderLookupList", clerk.Call("CMSServer.asmx", "GetLookupList", new { TableName = "dbo.Categories", KeyField = "CategoryID", DisplayField = "CategoryName", PageNumber = 1, PageSize = 10, WHERE = "" })["Handler"]);
         Assert.Equal(Installer.Text("accessdenied"), clerk.Page("CustomPages/Example%20Page.aspx"));
+        using (var raw = new System.Net.Sockets.TcpClient("127.0.0.1", new Uri(site.Url).Port)) // HttpClient would unescape the %65
+        {
+            byte[] get = System.Text.Encoding.ASCII.GetBytes("GET /CustomPag%65s/Example%20Page.aspx HTTP/1.0\r\nCookie: " + clerk.Cookies.GetCookieHeader(new Uri(site.Url)) + "\r\n\r\n");
+            raw.GetStream().Write(get, 0, get.Length);
+            Assert.Contains(Installer.Text("accessdenied"), new System.IO.StreamReader(raw.GetStream()).ReadToEnd());
+        }
         Assert.Contains("Example page", admin.Page("CustomPages/Example%20Page.aspx"));
+        Assert.Contains("Example page", admin.Page("CustomPages/Example%20Page.aspx?v=1.0"));
         string picture = "BinaryServer.aspx?tbl=dbo.Products&pk=1&col=Picture&type=file&mimetype=application/octet-stream&filename=p.bin";
         Assert.Empty(clerk.Get(picture).Content.ReadAsByteArrayAsync().Result);
         var sent = clerk.Get("Admin/admin.aspx");
