@@ -41,7 +41,7 @@ public class LoginServer : WSBase
       return Trans.T("login_usernamenotfound");
     }
     var emBody = Trans.T("email_passwordreminder").Replace("[PASSWORD]", PW);
-    emBody = emBody.Replace("[USERNAME]", Username);
+    emBody = emBody.Replace("[USERNAME]", HttpUtility.HtmlEncode(Username));
     emBody = emBody.Replace("[CMSNAME]", Settings.ProjectName);
     var OutboundMessage = Trans.T("email_passwordsubject").Replace("[USERNAME]", Username);
     var err = "";

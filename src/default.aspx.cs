@@ -78,7 +78,7 @@ public class _Default : Page
     {
       UN = UN.Substring(0, 15) + "...";
     }
-    WelcomeMessage = "<span id=\"MenuLoggedIn\" title=\"" + UN + "\">" + Settings.ProjectName + " / " + UN + "</span>";
+    WelcomeMessage = "<span id=\"MenuLoggedIn\" title=\"" + HttpUtility.HtmlEncode(UN) + "\">" + Settings.ProjectName + " / " + HttpUtility.HtmlEncode(UN) + "</span>";
   }
 
 }

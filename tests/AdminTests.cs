@@ -150,6 +150,13 @@ public class AdminTests : IClassFixture<BuiltInSite>
         Assert.Equal("RoleUpdated", Role("UpdateRole", "Clerks", productsVisible: true));
         Assert.Equal("RenderTable", clerk.Call("CMSServer.asmx", "GetTable", new { TableName = "dbo.Products", Filter = "", Sort = "", PageNumber = 1, PageSize = 10 })["Handler"]);
         Assert.Equal(8, clerk.Get(picture).Content.ReadAsByteArrayAsync().Result.Length);
+        Assert.Equal("UserAdded", Admin("AddUser", new { Username = "Tom & Jerry", Password = "pw2", Roles = new[] { "Clerks" } })["Handler"]);
+        var tom = new Browser(site);
+        Assert.True(Installer.Login(tom, "Tom & Jerry", "pw2"));
+        string main = tom.Page("default.aspx");
+        Assert.Contains("title=\"Tom &amp; Jerry\">", main);
+        Assert.Contains(" / Tom &amp; Jerry</span>", main);
+        Admin("DeleteUser", new { Username = "Tom & Jerry" });
 
         Assert.Equal("UserDeleted", Admin("DeleteUser", new { Username = "clerk" })["Handler"]);
         Assert.False(Installer.Login(new Browser(site), "clerk", "pw1"));
