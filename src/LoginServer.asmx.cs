@@ -61,7 +61,12 @@ public class LoginServer : WSBase
     {
       if (SessionObject.LoginAttempts < 3)
       {
-        _Response.Response = Login(Username, Password);
+        var LoggedIn = Login(Username, Password);
+        if (_Response.IsError)
+        {
+          return _Response; // the lookup failed: its error stands, and it is no failed attempt
+        }
+        _Response.Response = LoggedIn;
         _Response.Type = Utility.ResponseType.Boolean;
         if (!Convert.ToBoolean(_Response.Response))
         {
