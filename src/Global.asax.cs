@@ -8,6 +8,7 @@ public class Global : System.Web.HttpApplication
 
     static DateTime _currentdate;
     static DateTime _installdate;
+    static DateTime _reportdate;
 
     #region Properties
     /// <summary>
@@ -51,8 +52,8 @@ public class Global : System.Web.HttpApplication
     {
         // Code that runs on application startup
         ApplicationObject.WebDirectory = Server.MapPath("~");
-        SQLCMSDA.DTFI.ShortDatePattern = "mon dd yyyy";
-        SQLCMSDA.DTFI.LongDatePattern = "mon dd yyyy hh:miAM";
+        SQLCMSDA.DTFI.ShortDatePattern = "MMM dd yyyy";
+        SQLCMSDA.DTFI.LongDatePattern = "MMM dd yyyy hh:mmtt";
 
         Utility.Configure(HttpContext.Current);
         TaskManager = new Timer(1000);
@@ -68,8 +69,10 @@ public class Global : System.Web.HttpApplication
         if (Settings._docSettings != null && Settings.Reporting.Active)
         {
             DateTime _localtime = Utility.LocalTime;
-            if (_localtime.Hour == 23 && _localtime.Minute == 59 && _localtime.Second == 55)
+            // once a day, in its last seconds: the timer may step over a second or tick twice in one
+            if (_localtime.Hour == 23 && _localtime.Minute == 59 && _localtime.Second >= 55 && _localtime.Date != _reportdate)
             {
+                _reportdate = _localtime.Date;
                 if (CMSConfiguration.Report.Count > 1)
                 {
                     Utility.SendActivityReport();

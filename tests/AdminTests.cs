@@ -192,8 +192,8 @@ public class AdminTests : IClassFixture<BuiltInSite>
             ProcNames = new string[0], Execute = new string[0], PageNames = new string[0], PGExecute = new string[0] })["IsError"]);
         Assert.Contains(site.Mails(), m => m.Contains("CMS Error Report"));
 
-        // Local time set to 23:59:45: the day's report goes out at 23:59:55. The timer ticks once a second
-        // and can step over that second, so a missed one is tried once more.
+        // Local time set to 23:59:45: the day's report goes out once in the day's last seconds, from 23:59:55;
+        // a missed one is tried once more.
         string subject = Installer.Text("reporting_emailsubject").Replace("[CMSNAME]", "Sample CMS");
         for (int attempt = 0; attempt < 2 && !site.Mails().Any(m => m.Contains(subject)); attempt++)
         {
