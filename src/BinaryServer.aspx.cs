@@ -79,20 +79,26 @@ public partial class BinaryServer : System.Web.UI.Page
                         int maxHeight = Convert.ToInt32(Request.QueryString["height"]);
                         int NewWidth = maxWidth;
                         int NewHeight = maxHeight;
-                        if (Image.Width < maxWidth)
+                        if (Image.Width < maxWidth || maxWidth <= 0)
                         {
                             NewWidth = Image.Width;
                         }
-                        if (Image.Height < maxHeight)
+                        if (Image.Height < maxHeight || maxHeight <= 0)
                         {
                             NewHeight = Image.Height;
                         }
+                        // keep the picture's proportions within the bounds
+                        NewWidth = Math.Max(1, Math.Min(NewWidth, Image.Width * NewHeight / Image.Height));
+                        NewHeight = Math.Max(1, Math.Min(NewHeight, Image.Height * NewWidth / Image.Width));
 
-                        Image = (Bitmap)Image.GetThumbnailImage(NewWidth, NewHeight, null, IntPtr.Zero);
+                        Bitmap Thumbnail = (Bitmap)Image.GetThumbnailImage(NewWidth, NewHeight, null, IntPtr.Zero);
+                        Image.Dispose();
+                        Image = Thumbnail;
                     }
                 }
                 Response.ContentType = "image/jpeg";
                 Image.Save(HttpContext.Current.Response.OutputStream, ImageFormat.Jpeg);
+                Image.Dispose();
             }
             else
             {
@@ -131,20 +137,26 @@ public partial class BinaryServer : System.Web.UI.Page
                         int maxHeight = Convert.ToInt32(Request.QueryString["height"]);
                         int NewWidth = maxWidth;
                         int NewHeight = maxHeight;
-                        if (Image.Width < maxWidth)
+                        if (Image.Width < maxWidth || maxWidth <= 0)
                         {
                             NewWidth = Image.Width;
                         }
-                        if (Image.Height < maxHeight)
+                        if (Image.Height < maxHeight || maxHeight <= 0)
                         {
                             NewHeight = Image.Height;
                         }
+                        // keep the picture's proportions within the bounds
+                        NewWidth = Math.Max(1, Math.Min(NewWidth, Image.Width * NewHeight / Image.Height));
+                        NewHeight = Math.Max(1, Math.Min(NewHeight, Image.Height * NewWidth / Image.Width));
 
-                        Image = (Bitmap)Image.GetThumbnailImage(NewWidth, NewHeight, null, IntPtr.Zero);
+                        Bitmap Thumbnail = (Bitmap)Image.GetThumbnailImage(NewWidth, NewHeight, null, IntPtr.Zero);
+                        Image.Dispose();
+                        Image = Thumbnail;
                     }
                 }
                 Response.ContentType = "image/jpeg";
                 Image.Save(HttpContext.Current.Response.OutputStream, ImageFormat.Jpeg);
+                Image.Dispose();
             }
             else
             {
