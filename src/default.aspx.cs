@@ -32,7 +32,7 @@ public class _Default : Page
       Response.Write(Trans.T("notlicensed"));
       Response.End();
     }
-    var JSab = new Literal();
+    var ScriptLiteral = new Literal();
     var style = "default";
     if (Request.Cookies["style"] != null)
     {
@@ -51,9 +51,9 @@ public class _Default : Page
     var di = new DirectoryInfo(ApplicationObject.WebDirectory + "\\css\\styles\\");
     var lstFiles = di.GetFiles();
     var Styles = "";
-    foreach (var e1 in lstFiles)
+    foreach (var StyleFile in lstFiles)
     {
-      var FileName = e1.Name.ToLower();
+      var FileName = StyleFile.Name.ToLower();
       FileName = FileName.Substring(FileName.LastIndexOf("\\") + 1);
       if (FileName.ToLower().EndsWith("css"))
       {
@@ -63,16 +63,16 @@ public class _Default : Page
     JSScript += "var STYLELIST=\"" + Styles.Trim(",".ToCharArray()) + "\";";
 
     JSScript += "</script>";
-    JSab.Text = JSScript;
-    Page.Header.Controls.AddAt(1, JSab);
+    ScriptLiteral.Text = JSScript;
+    Page.Header.Controls.AddAt(1, ScriptLiteral);
 
-    var a = new Literal();
-    a.Text = "<link href=\"CSS/styles/" + HttpUtility.HtmlAttributeEncode(HttpUtility.UrlPathEncode(style)) + ".css\" type=\"text/css\" rel=\"stylesheet\" />";
+    var StyleLinks = new Literal();
+    StyleLinks.Text = "<link href=\"CSS/styles/" + HttpUtility.HtmlAttributeEncode(HttpUtility.UrlPathEncode(style)) + ".css\" type=\"text/css\" rel=\"stylesheet\" />";
     if (Settings.CSSURL != "")
     {
-      a.Text += "<link href=\"" + HttpUtility.HtmlAttributeEncode(Settings.CSSURL) + "\" type=\"text/css\" rel=\"stylesheet\" />";
+      StyleLinks.Text += "<link href=\"" + HttpUtility.HtmlAttributeEncode(Settings.CSSURL) + "\" type=\"text/css\" rel=\"stylesheet\" />";
     }
-    Page.Header.Controls.AddAt(3, a);
+    Page.Header.Controls.AddAt(3, StyleLinks);
     UN = SessionObject.User.Username;
     if (UN.Length > 18)
     {
