@@ -15,12 +15,10 @@ public class GetSettings : Page
   protected void Page_Load(object sender, EventArgs e)
   {
     Response.ContentType = "text/javascript";
-    var ret = "";
-    var sf = Request.QueryString.ToString().ToLower();
-    if (sf.IndexOf("translations") != -1)
+    var Query = Request.QueryString.ToString().ToLower();
+    if (Query.IndexOf("translations") != -1)
     {
-      ret = Utility.TranslationsJS;
-      Response.Write(ret);
+      Response.Write(Utility.TranslationsJS);
       Response.End();
     }
 
@@ -36,29 +34,29 @@ public class GetSettings : Page
       Response.End();
     }
 
-    var sb = "//TABLE CONFIGURATIONS" + Environment.NewLine;
-    sb += Utility.JSCONFIG + Environment.NewLine;
-    sb += "//PROC CONFIGURATIONS" + Environment.NewLine;
-    sb += Utility.JSPROCCONFIG + Environment.NewLine;
-    sb += "//VIEW CONFIGURATIONS" + Environment.NewLine;
-    sb += Utility.JSVIEWCONFIG + Environment.NewLine;
-    sb += "//PAGES" + Environment.NewLine;
-    sb += Utility.JSPAGECONFIG + Environment.NewLine;
-    sb += "//CUSTOM ACTIONS" + Environment.NewLine;
-    sb += File.ReadAllText(ApplicationObject.WebDirectory + "\\JS\\customactions.js") + Environment.NewLine;
-    sb += "//PANELSETS" + Environment.NewLine;
-    sb += File.ReadAllText(ApplicationObject.WebDirectory + "\\JS\\panelsets.js") + Environment.NewLine;
-	sb += "//FORMATTING SCRIPTS" + Environment.NewLine;
-    sb += Utility.JSSCRIPTS + Environment.NewLine;
-    sb += "//TABLE PERMISSIONS" + Environment.NewLine;
-    sb += Utility.GeneratePermissionsJS() + Environment.NewLine;
-    sb += "//PROC PERMISSIONS" + Environment.NewLine;
-    sb += Utility.GenerateProcPermissionsJS() + Environment.NewLine;
-    sb += "//VIEW PERMISSIONS" + Environment.NewLine;
-    sb += Utility.GenerateViewPermissionsJS() + Environment.NewLine;
-    sb += "//PAGE PERMISSIONS" + Environment.NewLine;
-    sb += Utility.GeneratePagePermissionsJS() + Environment.NewLine;
-    Response.Write(sb);
+    var Script = "//TABLE CONFIGURATIONS" + Environment.NewLine;
+    Script += Utility.JSCONFIG + Environment.NewLine;
+    Script += "//PROC CONFIGURATIONS" + Environment.NewLine;
+    Script += Utility.JSPROCCONFIG + Environment.NewLine;
+    Script += "//VIEW CONFIGURATIONS" + Environment.NewLine;
+    Script += Utility.JSVIEWCONFIG + Environment.NewLine;
+    Script += "//PAGES" + Environment.NewLine;
+    Script += Utility.JSPAGECONFIG + Environment.NewLine;
+    Script += "//CUSTOM ACTIONS" + Environment.NewLine;
+    Script += File.ReadAllText(ApplicationObject.WebDirectory + "\\JS\\customactions.js") + Environment.NewLine;
+    Script += "//PANELSETS" + Environment.NewLine;
+    Script += File.ReadAllText(ApplicationObject.WebDirectory + "\\JS\\panelsets.js") + Environment.NewLine;
+	Script += "//FORMATTING SCRIPTS" + Environment.NewLine;
+    Script += Utility.JSSCRIPTS + Environment.NewLine;
+    Script += "//TABLE PERMISSIONS" + Environment.NewLine;
+    Script += Utility.GeneratePermissionsJS() + Environment.NewLine;
+    Script += "//PROC PERMISSIONS" + Environment.NewLine;
+    Script += Utility.GenerateProcPermissionsJS() + Environment.NewLine;
+    Script += "//VIEW PERMISSIONS" + Environment.NewLine;
+    Script += Utility.GenerateViewPermissionsJS() + Environment.NewLine;
+    Script += "//PAGE PERMISSIONS" + Environment.NewLine;
+    Script += Utility.GeneratePagePermissionsJS() + Environment.NewLine;
+    Response.Write(Script);
     Response.End();
   }
 }
