@@ -69,16 +69,16 @@ public class DoLogin : System.Web.UI.Page
 
 		SessionObject.LoggedIn = false;
 		SessionObject.User = null;
-		var l1 = new System.Web.UI.WebControls.Literal();
-		l1.Text = "<script type=\"text/javascript\">var LoginAttempts=" + SessionObject.LoginAttempts + ";</script>";
+		var HeaderLiteral = new System.Web.UI.WebControls.Literal();
+		HeaderLiteral.Text = "<script type=\"text/javascript\">var LoginAttempts=" + SessionObject.LoginAttempts + ";</script>";
 
 		string style = "default";
 		if (Request.Cookies["style"] != null)
 		{
 			style = Request.Cookies["style"].Value;
 		}
-		l1.Text += "<link href=\"CSS/styles/" + HttpUtility.HtmlAttributeEncode(style) + ".css\" type=\"text/css\" rel=\"stylesheet\" />";
-        this.Page.Header.Controls.Add(l1);
+		HeaderLiteral.Text += "<link href=\"CSS/styles/" + HttpUtility.HtmlAttributeEncode(style) + ".css\" type=\"text/css\" rel=\"stylesheet\" />";
+        this.Page.Header.Controls.Add(HeaderLiteral);
 
 		foreach (TranslationsTranslationSet ts in CMSConfiguration.TranslationSets)
 		{
