@@ -49,28 +49,28 @@ public class admin_database : Page
     if (CMSConfiguration.TableConfigurations.Table != null)
     {
       DBObjects += "<option value=\"\" disabled>" + Trans.T("tables") + "</option>";
-      foreach (var b in CMSConfiguration.TableConfigurations.Table.OrderBy(p => p.TableName))
+      foreach (var TableConfig in CMSConfiguration.TableConfigurations.Table.OrderBy(p => p.TableName))
       {
-        DBObjects += "<option value=\"tbl|" + b.TableName + "\"";
-        DBObjects += ">" + b.TableName + "</option>";
+        DBObjects += "<option value=\"tbl|" + TableConfig.TableName + "\"";
+        DBObjects += ">" + TableConfig.TableName + "</option>";
       }
     }
     if (CMSConfiguration.ViewConfigurations.View != null)
     {
       DBObjects += "<option value=\"\" disabled>" + Trans.T("views") + "</option>";
-      foreach (var d in CMSConfiguration.ViewConfigurations.View.OrderBy(p => p.ViewName))
+      foreach (var ViewConfig in CMSConfiguration.ViewConfigurations.View.OrderBy(p => p.ViewName))
       {
-        DBObjects += "<option value=\"view|" + d.ViewName + "\"";
-        DBObjects += ">" + d.ViewName + "</option>";
+        DBObjects += "<option value=\"view|" + ViewConfig.ViewName + "\"";
+        DBObjects += ">" + ViewConfig.ViewName + "</option>";
       }
     }
     if (CMSConfiguration.ProcedureConfigurations.Proc != null)
     {
       DBObjects += "<option value=\"\" disabled>" + Trans.T("storedprocedures") + "</option>";
-      foreach (var f in CMSConfiguration.ProcedureConfigurations.Proc.OrderBy(p => p.ProcName))
+      foreach (var ProcConfig in CMSConfiguration.ProcedureConfigurations.Proc.OrderBy(p => p.ProcName))
       {
-        DBObjects += "<option value=\"proc|" + f.ProcName + "\"";
-        DBObjects += ">" + f.ProcName + "</option>";
+        DBObjects += "<option value=\"proc|" + ProcConfig.ProcName + "\"";
+        DBObjects += ">" + ProcConfig.ProcName + "</option>";
       }
     }
   }
