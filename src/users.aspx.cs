@@ -30,9 +30,9 @@ public partial class users : System.Web.UI.Page
 
             }
 
-            foreach (String _Row in _listRoles)
+            foreach (String _RoleName in _listRoles)
             {
-                CMSConfiguration.Roles.Remove(_Row);
+                CMSConfiguration.Roles.Remove(_RoleName);
             }
             Utility.SaveRoles();
         }
