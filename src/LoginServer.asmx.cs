@@ -43,9 +43,9 @@ public class LoginServer : WSBase
     var emBody = Trans.T("email_passwordreminder").Replace("[PASSWORD]", PW);
     emBody = emBody.Replace("[USERNAME]", HttpUtility.HtmlEncode(Username));
     emBody = emBody.Replace("[CMSNAME]", Settings.ProjectName);
-    var OutboundMessage = Trans.T("email_passwordsubject").Replace("[USERNAME]", Username);
+    var Subject = Trans.T("email_passwordsubject").Replace("[USERNAME]", Username);
     var err = "";
-    Mailer.SendHTMLEmail(Settings.AdminEmail, Settings.AdminEmail, OutboundMessage, emBody, out err);
+    Mailer.SendHTMLEmail(Settings.AdminEmail, Settings.AdminEmail, Subject, emBody, out err);
     if (err != "")
     {
       return err;
