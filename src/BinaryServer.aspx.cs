@@ -209,16 +209,13 @@ public partial class BinaryServer : System.Web.UI.Page
             Result = SQLCMSDA.ViewGet(ObjectName, Sort, Filter, PageNumber, PageSize, out RecordCount);
         }
 
-        // get results by invoking data access layer
-        DataTable Rtrn = Result.Copy();
-
         Export Exp = new Export("Web");
-        Export.ExportFormat Format2 = Export.ExportFormat.CSV;
+        Export.ExportFormat FileFormat = Export.ExportFormat.CSV;
         if (Format == "xls")
         {
-            Format2 = Export.ExportFormat.Excel;
+            FileFormat = Export.ExportFormat.Excel;
         }
-        Exp.ExportDetails(Rtrn, Format2, "Results." + Format);
+        Exp.ExportDetails(Result.Copy(), FileFormat, "Results." + Format);
         CMSConfiguration.LogAction(SessionObject.User.Username, "reporting_export", ObjectName, HttpContext.Current);
 
     }
