@@ -146,7 +146,7 @@ public class Global : System.Web.HttpApplication
     }
     #endregion
 
-    #region COMMENT
+    #region Session events
     void Session_Start(object sender, EventArgs e)
     {
         SessionObject.LoginAttempts = 0;
