@@ -968,13 +968,13 @@ public class AdminServer : WSBase {
         TableConfigurationsTable _targetTableConfig = CMSConfiguration.TableConfigurations.Table.FirstOrDefault(p => p.TableName == TargetTable);
         if (_targetTableConfig != null) {
             TableConfigurationsTableColumn _linColTbl = _targetTableConfig.Columns.First(p => p.ColumnName == TargetColumn);
-            if (_col.DataType.ToString().ToLower() != _linColTbl.DataType.ToString().ToLower()) {
+            if (_col.DataType.ToLower() != _linColTbl.DataType.ToLower()) {
                 return Trans.T("datatypemismatch");
             }
         } else {
             ViewConfigurationsView _targetViewConfig = CMSConfiguration.ViewConfigurations.View.FirstOrDefault(p => p.ViewName == TargetTable);
             ViewConfigurationsViewColumn _linColView = _targetViewConfig.Columns.First(p => p.ColumnName == TargetColumn);
-            if (_col.DataType.ToString().ToLower() != _linColView.DataType.ToString().ToLower()) {
+            if (_col.DataType.ToLower() != _linColView.DataType.ToLower()) {
                 return Trans.T("datatypemismatch");
             }
         }
@@ -1017,13 +1017,13 @@ public class AdminServer : WSBase {
         TableConfigurationsTable _targetTableConfig = CMSConfiguration.TableConfigurations.Table.FirstOrDefault(p => p.TableName == TargetTable);
         if (_targetTableConfig != null) {
             TableConfigurationsTableColumn _linColTbl = _targetTableConfig.Columns.First(p => p.ColumnName == TargetColumn);
-            if (_col.DataType.ToString().ToLower() != _linColTbl.DataType.ToString().ToLower()) {
+            if (_col.DataType.ToLower() != _linColTbl.DataType.ToLower()) {
                 return Trans.T("datatypemismatch");
             }
         } else {
             ViewConfigurationsView _targetViewConfig = CMSConfiguration.ViewConfigurations.View.FirstOrDefault(p => p.ViewName == TargetTable);
             ViewConfigurationsViewColumn _linColView = _targetViewConfig.Columns.First(p => p.ColumnName == TargetColumn);
-            if (_col.DataType.ToString().ToLower() != _linColView.DataType.ToString().ToLower()) {
+            if (_col.DataType.ToLower() != _linColView.DataType.ToLower()) {
                 return Trans.T("datatypemismatch");
             }
         }
