@@ -1011,19 +1011,19 @@ public class AdminServer : WSBase {
         }
         ProcedureConfigurationsProc _procConfig = CMSConfiguration.ProcedureConfigurations.Proc.First(p => p.ProcName == ProcName);
 
-        ProcedureConfigurationsProcParameter _col = _procConfig.Parameters.First(p => p.Name == SourceParam);
+        ProcedureConfigurationsProcParameter _param = _procConfig.Parameters.First(p => p.Name == SourceParam);
 
         //Makes sure the column types are going to work on a join
         TableConfigurationsTable _targetTableConfig = CMSConfiguration.TableConfigurations.Table.FirstOrDefault(p => p.TableName == TargetTable);
         if (_targetTableConfig != null) {
             TableConfigurationsTableColumn _linColTbl = _targetTableConfig.Columns.First(p => p.ColumnName == TargetColumn);
-            if (_col.DataType.ToLower() != _linColTbl.DataType.ToLower()) {
+            if (_param.DataType.ToLower() != _linColTbl.DataType.ToLower()) {
                 return Trans.T("datatypemismatch");
             }
         } else {
             ViewConfigurationsView _targetViewConfig = CMSConfiguration.ViewConfigurations.View.FirstOrDefault(p => p.ViewName == TargetTable);
             ViewConfigurationsViewColumn _linColView = _targetViewConfig.Columns.First(p => p.ColumnName == TargetColumn);
-            if (_col.DataType.ToLower() != _linColView.DataType.ToLower()) {
+            if (_param.DataType.ToLower() != _linColView.DataType.ToLower()) {
                 return Trans.T("datatypemismatch");
             }
         }
