@@ -324,8 +324,8 @@ public class AdminServer : WSBase {
         }
         string[] _selectDetails = ObjectName.Split(new char[] { '|' });
         string newObjectName = _selectDetails[1].Replace("[", "").Replace("]", "");
-        string[] objectTypeAndName = newObjectName.Split(new char[] { '.' });
-        string definition = SQLCMSDA.GetDefinition(objectTypeAndName[0], objectTypeAndName[1]);
+        string[] schemaAndName = newObjectName.Split(new char[] { '.' });
+        string definition = SQLCMSDA.GetDefinition(schemaAndName[0], schemaAndName[1]);
         return new Regex("CREATE").Replace(definition, "ALTER", 1);
     }
 
