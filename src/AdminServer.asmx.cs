@@ -205,8 +205,8 @@ public class AdminServer : WSBase {
 
         string t = "<table class=\"tblObjects\">";
         int intRow = 0;
-        IEnumerable<MethodsMethod> _method = CMSConfiguration.Methods.Method.Where(p => p.type == ObjectType);
-        foreach (MethodsMethod _scr in _method.OrderBy(p => p.name)) {
+        IEnumerable<MethodsMethod> _methods = CMSConfiguration.Methods.Method.Where(p => p.type == ObjectType);
+        foreach (MethodsMethod _scr in _methods.OrderBy(p => p.name)) {
             t += "<tr>";
             t += "<td onclick=\"ManageScript('" + ObjectType + "','" + _scr.name + "')\">" + Utility.Shorten(_scr.name, 30) + "</td>";
             t += "</tr>";
