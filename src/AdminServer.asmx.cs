@@ -1380,8 +1380,7 @@ public class AdminServer : WSBase {
             } else {
                 ArrayList al = new ArrayList();
                 foreach (TranslationsTranslationSet _set in CMSConfiguration.TranslationSets) {
-                    string track = _set.Name + "|" + _set.CultureCode.Split(new char[] { '-' })[0];
-                    al.Add(track);
+                    al.Add(_set.Name + "|" + _set.CultureCode.Split(new char[] { '-' })[0]);
                 }
                 _Response.Handler = "RenderTranslationSets";
                 _Response.Type = Utility.ResponseType.Array;
