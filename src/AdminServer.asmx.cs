@@ -868,21 +868,21 @@ public class AdminServer : WSBase {
 
         //Remove any non-existent procedures in procedures config and the procedure permissions table
         if (CMSConfiguration.ProcedureConfigurations.Proc != null) {
-            foreach (ProcedureConfigurationsProc _tbl in CMSConfiguration.ProcedureConfigurations.Proc.ToList()) {
+            foreach (ProcedureConfigurationsProc _proc in CMSConfiguration.ProcedureConfigurations.Proc.ToList()) {
                 bool tblExists = false;
                 foreach (string tableName in tableList) {
-                    if (tableName == _tbl.ProcName) {
+                    if (tableName == _proc.ProcName) {
                         tblExists = true;
                         break;
                     }
                 }
                 if (!tblExists) {
-                    string result = WS.RemoveObject("procedure", _tbl.ProcName);
+                    string result = WS.RemoveObject("procedure", _proc.ProcName);
                     if (result != "OK") {
-                        error += _tbl.ProcName + ": " + result + "<br/>";
+                        error += _proc.ProcName + ": " + result + "<br/>";
                     } else {
-                        CMSConfiguration.ProcPermissions.RemoveAll(p => p.ProcName == _tbl.ProcName);
-                        error += Trans.T("objectremoved").Replace("[OBJECT]", _tbl.ProcName) + "<br/>";
+                        CMSConfiguration.ProcPermissions.RemoveAll(p => p.ProcName == _proc.ProcName);
+                        error += Trans.T("objectremoved").Replace("[OBJECT]", _proc.ProcName) + "<br/>";
                     }
                 }
             }
