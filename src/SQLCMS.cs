@@ -26,7 +26,7 @@ public class SQLCMS : System.Web.Services.WebService
     /// <summary>
     /// Permits access to setup methods
     /// </summary>
-    #region generated
+    #region Setup methods
 
     public bool CanAccess
     {
