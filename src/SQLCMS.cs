@@ -120,15 +120,15 @@ public class SQLCMS : System.Web.Services.WebService
         if (!CanAccess)
             return Trans.T("accessdenied");
 
-        SqlConnectionStringBuilder ConnectionString = new SqlConnectionStringBuilder { DataSource = Server, UserID = Username, Password = Password };
+        SqlConnectionStringBuilder Builder = new SqlConnectionStringBuilder { DataSource = Server, UserID = Username, Password = Password };
 
         if (AuthenticationMode != "SQL")
-            ConnectionString = new SqlConnectionStringBuilder("persist security info=False;packet size=4096;Trusted_Connection=Yes") { DataSource = Server };
+            Builder = new SqlConnectionStringBuilder("persist security info=False;packet size=4096;Trusted_Connection=Yes") { DataSource = Server };
 
         string[] DatabaseList;
         try
         {
-            DatabaseList = Discovery.GetDatabases(ConnectionString.ConnectionString, 10);
+            DatabaseList = Discovery.GetDatabases(Builder.ConnectionString, 10);
 
         }
         catch (Exception)
@@ -247,14 +247,14 @@ public class SQLCMS : System.Web.Services.WebService
                 {
                     case "MSSQL":
 
-                        SqlConnectionStringBuilder Authentication = new SqlConnectionStringBuilder { UserID = SQLUsername, Password = SQLPassword };
+                        SqlConnectionStringBuilder Builder = new SqlConnectionStringBuilder { UserID = SQLUsername, Password = SQLPassword };
                         if (AuthenticationMode != "SQL")
-                            Authentication = new SqlConnectionStringBuilder("persist security info=False;packet size=4096;Trusted_Connection=Yes");
+                            Builder = new SqlConnectionStringBuilder("persist security info=False;packet size=4096;Trusted_Connection=Yes");
 
-                        Authentication.DataSource = SQLServer;
-                        Authentication.InitialCatalog = SQLDatabaseName;
-                        Authentication.ConnectTimeout = 10;
-                        SQLConnectionString = Authentication.ConnectionString;
+                        Builder.DataSource = SQLServer;
+                        Builder.InitialCatalog = SQLDatabaseName;
+                        Builder.ConnectTimeout = 10;
+                        SQLConnectionString = Builder.ConnectionString;
 
 
                         break;
