@@ -2230,11 +2230,11 @@ public class SQLCMS : System.Web.Services.WebService
                     o += _linked.LinkedColumn + ",";
                     o += _linked.DisplayColumn + ",";
 
-                    TableConfigurationsTable _currentTable = CMSConfiguration.TableConfigurations.Table.FirstOrDefault(p => p.TableName == _linked.ForeignTable);
+                    TableConfigurationsTable _foreignTable = CMSConfiguration.TableConfigurations.Table.FirstOrDefault(p => p.TableName == _linked.ForeignTable);
 
-                    if (_currentTable != null)
+                    if (_foreignTable != null)
                     {
-                        TableConfigurationsTableColumn _foreigncol = _currentTable.Columns.FirstOrDefault(p => p.ColumnName == _linked.LinkedColumn);
+                        TableConfigurationsTableColumn _foreigncol = _foreignTable.Columns.FirstOrDefault(p => p.ColumnName == _linked.LinkedColumn);
 
                         o += Convert.ToInt16(!Convert.ToBoolean(_foreigncol.Nullable)) + ",";
                         o += _col.Alias + "_" + _linked.DisplayColumn + ",'',";
@@ -2243,9 +2243,9 @@ public class SQLCMS : System.Web.Services.WebService
                     }
                     else
                     {
-                        ViewConfigurationsView _currentView = CMSConfiguration.ViewConfigurations.View.FirstOrDefault(p => p.ViewName == _linked.ForeignTable);
+                        ViewConfigurationsView _foreignView = CMSConfiguration.ViewConfigurations.View.FirstOrDefault(p => p.ViewName == _linked.ForeignTable);
 
-                        ViewConfigurationsViewColumn _foreigncol = _currentView.Columns.FirstOrDefault(p => p.ColumnName == _linked.LinkedColumn);
+                        ViewConfigurationsViewColumn _foreigncol = _foreignView.Columns.FirstOrDefault(p => p.ColumnName == _linked.LinkedColumn);
 
                         o += Convert.ToInt16(!Convert.ToBoolean(_foreigncol.Nullable)) + ",";
                         o += _col.Alias + "_" + _linked.DisplayColumn + ",'',";
