@@ -2200,11 +2200,11 @@ public class SQLCMS : System.Web.Services.WebService
             {
                 o += "\"" + _col.ColumnName + "\",";
 		
-                TableConfigurationsTableLinkedTable _linkedColumn = CurrentTable.LinkedTables.FirstOrDefault(p => p.SourceColumn == _col.ColumnName);
+                TableConfigurationsTableLinkedTable _linked = CurrentTable.LinkedTables.FirstOrDefault(p => p.SourceColumn == _col.ColumnName);
 
-                if (_linkedColumn != null)
+                if (_linked != null)
                 {
-                    o += "\"" + _col.Alias + "_" + _linkedColumn.DisplayColumn + "\",";
+                    o += "\"" + _col.Alias + "_" + _linked.DisplayColumn + "\",";
 
                 }
             }
