@@ -1098,7 +1098,7 @@ public class SQLCMS : System.Web.Services.WebService
         {
             ColumnName = "MT.[" + clmn.Name + "]";
 
-            switch(clmn.DataType.ToString().ToLower())
+            switch(clmn.DataType.ToLower())
             {
                 case "varbinary":
                 case "binary":
@@ -1931,7 +1931,7 @@ public class SQLCMS : System.Web.Services.WebService
         {
             ColumnName = "MT.[" + clmn.Name + "]";
             
-            switch(clmn.DataType.ToString().ToLower())
+            switch(clmn.DataType.ToLower())
             {
                 case "varbinary":
                 case "binary":
@@ -1986,7 +1986,7 @@ public class SQLCMS : System.Web.Services.WebService
         {
             ColumnName = "MT.[" + clmn.ColumnName + "]";
             
-            switch(clmn.DataType.ToString().ToLower())
+            switch(clmn.DataType.ToLower())
             {
                 case "varbinary":
                 case "binary":
@@ -2009,7 +2009,7 @@ public class SQLCMS : System.Web.Services.WebService
                 {
                     TableConfigurationsTableColumn _linkedColumn = _linkedtable.Columns.First(p => p.ColumnName == ltable.DisplayColumn);
 
-                    switch (_linkedColumn.DataType.ToString().ToLower())
+                    switch (_linkedColumn.DataType.ToLower())
                     {
                         case "varbinary":
                         case "binary":
@@ -2028,7 +2028,7 @@ public class SQLCMS : System.Web.Services.WebService
                     ViewConfigurationsView _linkedView = CMSConfiguration.ViewConfigurations.View.FirstOrDefault(p => p.ViewName == ltable.ForeignTable);
 
                     ViewConfigurationsViewColumn _linkedColumn = _linkedView.Columns.First(p => p.ColumnName == ltable.DisplayColumn);
-                    switch (_linkedColumn.DataType.ToString().ToLower())
+                    switch (_linkedColumn.DataType.ToLower())
                     {
                          case "varbinary":
                         case "binary":
@@ -2592,7 +2592,7 @@ public class SQLCMS : System.Web.Services.WebService
     /// <returns>A string representing an appropriate display method for a column</returns>
     private string GetDisplayMethod(Column c)
     {
-        switch (c.DataType.ToString().ToLower())
+        switch (c.DataType.ToLower())
         {
             case "char":
             case "nchar":
@@ -2724,7 +2724,7 @@ public class SQLCMS : System.Web.Services.WebService
 
         foreach (Column c in LinkedTable.Columns)
         {
-            string s = c.DataType.ToString().ToLower();
+            string s = c.DataType.ToLower();
 
             if (DISPLAYCOLUMNTYPES.IndexOf("|" + s + "|") != -1)
             {
