@@ -254,8 +254,8 @@ public sealed class Utility
             bool CanDelete = Convert.ToBoolean(PermissionNode.ChildNodes[4].InnerText);
             bool CanDetail = Convert.ToBoolean(PermissionNode.ChildNodes[5].InnerText);
             bool CanSearch = Convert.ToBoolean(PermissionNode.ChildNodes[6].InnerText);
-            string TableName = TableRole.Split('|')[1];
-            CMSConfiguration.TablePermission p = new CMSConfiguration.TablePermission(TableName, TableRole.Split('|')[0], CanView, CanEdit, CanInsert, CanDelete, CanDetail, CanSearch);
+            string RoleName = TableRole.Split('|')[1];
+            CMSConfiguration.TablePermission p = new CMSConfiguration.TablePermission(RoleName, TableRole.Split('|')[0], CanView, CanEdit, CanInsert, CanDelete, CanDetail, CanSearch);
             Permissions.Add(p);
         }
         return Permissions;
@@ -278,8 +278,8 @@ public sealed class Utility
             bool CanView = Convert.ToBoolean(PermissionNode.ChildNodes[1].InnerText);
             bool CanDetail = Convert.ToBoolean(PermissionNode.ChildNodes[2].InnerText);
             bool CanSearch = Convert.ToBoolean(PermissionNode.ChildNodes[3].InnerText);
-            string ViewName = ViewRole.Split('|')[1];
-            CMSConfiguration.ViewPermission p = new CMSConfiguration.ViewPermission(ViewName, ViewRole.Split('|')[0], CanView, CanDetail, CanSearch);
+            string RoleName = ViewRole.Split('|')[1];
+            CMSConfiguration.ViewPermission p = new CMSConfiguration.ViewPermission(RoleName, ViewRole.Split('|')[0], CanView, CanDetail, CanSearch);
             Permissions.Add(p);
         }
         return Permissions;
@@ -319,8 +319,8 @@ public sealed class Utility
             PermissionNode = (XmlNode)enumerator.Current;
             string PageRole = PermissionNode.ChildNodes[0].InnerText;
             bool CanExecute = Convert.ToBoolean(PermissionNode.ChildNodes[1].InnerText);
-            string PageName = PageRole.Split('|')[1];
-            CMSConfiguration.PagePermission p = new CMSConfiguration.PagePermission(PageName, PageRole.Split('|')[0], CanExecute);
+            string RoleName = PageRole.Split('|')[1];
+            CMSConfiguration.PagePermission p = new CMSConfiguration.PagePermission(RoleName, PageRole.Split('|')[0], CanExecute);
             Permissions.Add(p);
         }
         return Permissions;
