@@ -852,25 +852,25 @@ public sealed class Utility
 
     public static Hashtable LoadDatabases()
     {
-        Hashtable Rolenames = new Hashtable();
+        Hashtable Databases = new Hashtable();
         XmlDocument doc = new XmlDocument();
         doc.Load(ApplicationObject.WebDirectory + "\\XML\\Databases.config");
 
-        XmlNode RolesNode = doc.ChildNodes[0];
-        XmlNode RoleNode;
-        IEnumerator enumerator = RolesNode.GetEnumerator();
+        XmlNode DatabasesNode = doc.ChildNodes[0];
+        XmlNode DatabaseNode;
+        IEnumerator enumerator = DatabasesNode.GetEnumerator();
         bool DefaultSet = false;
         while (enumerator.MoveNext())
         {
-            RoleNode = (XmlNode)enumerator.Current;
-            Rolenames.Add(RoleNode.InnerText, "");
+            DatabaseNode = (XmlNode)enumerator.Current;
+            Databases.Add(DatabaseNode.InnerText, "");
             if (!DefaultSet)
             {
-                CMSConfiguration.DefaultDatabase = RoleNode.InnerText;
+                CMSConfiguration.DefaultDatabase = DatabaseNode.InnerText;
                 DefaultSet = true;
             }
         }
-        return Rolenames;
+        return Databases;
     }
 
     public static TableConfigurations LoadTableConfigurations()
@@ -975,9 +975,9 @@ public sealed class Utility
         XmlDocument doc = new XmlDocument();
         doc.Load(ApplicationObject.WebDirectory + "\\XML\\Users.config");
 
-        XmlNode RolesNode = doc.ChildNodes[0];
+        XmlNode UsersNode = doc.ChildNodes[0];
         XmlNode UserNode;
-        IEnumerator enumerator = RolesNode.GetEnumerator();
+        IEnumerator enumerator = UsersNode.GetEnumerator();
         while (enumerator.MoveNext())
         {
             UserNode = (XmlNode)enumerator.Current;
