@@ -1036,7 +1036,7 @@ public sealed class Utility
 
     public static string ParseAliasForSort(string TableConfig, string Sort)
     {
-        string Separator = "";
+        string Alias = "";
         if (Sort != "")
         {
             string[] arr = Sort.Split('.');
@@ -1044,12 +1044,12 @@ public sealed class Utility
             int i2 = TableConfig.IndexOf(arr[1]);
             if (i2 > i1 && i1 != -1)
             {
-                Separator = TableConfig.Substring(i2 + arr[1].Length + 1);
-                Separator = Separator.Substring(0, Separator.IndexOf("ON")).Replace(" ", "");
+                Alias = TableConfig.Substring(i2 + arr[1].Length + 1);
+                Alias = Alias.Substring(0, Alias.IndexOf("ON")).Replace(" ", "");
             }
-            if (Separator != "")
+            if (Alias != "")
             {
-                Sort = Separator + "." + arr[2];
+                Sort = Alias + "." + arr[2];
             }
         }
         return Sort;
