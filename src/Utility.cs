@@ -557,7 +557,7 @@ public sealed class Utility
         get
         {
             string ret = "function LoadProcedures() {var o=htProcs;var c,d;" + "[REPLACE]" + "}";
-            string tableConfig = "";
+            string procConfig = "";
 
             SQLCMS _SQLCMS = new SQLCMS();
 
@@ -565,11 +565,11 @@ public sealed class Utility
             {
                 foreach (ProcedureConfigurationsProc t in CMSConfiguration.ProcedureConfigurations.Proc.Where(p => p.InMenu.ToLower() == "true"))
                 {
-                    tableConfig = tableConfig + _SQLCMS.GetProcConfigJS(t);
+                    procConfig = procConfig + _SQLCMS.GetProcConfigJS(t);
                 }
             }
             _SQLCMS.Dispose();
-            ret = ret.Replace("[REPLACE]", tableConfig);
+            ret = ret.Replace("[REPLACE]", procConfig);
 
             return ret;
         }
