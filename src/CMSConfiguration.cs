@@ -281,8 +281,7 @@ public static class CMSConfiguration
         get
         {
            
-            List<TranslationsTranslationSetTranslation> Translation = TranslationSets.First(p => p.Name == SessionObject.Language).Translation.ToList<TranslationsTranslationSetTranslation>();
-            return Translation;
+            return TranslationSets.First(p => p.Name == SessionObject.Language).Translation.ToList<TranslationsTranslationSetTranslation>();
         }
     }
 
