@@ -520,7 +520,7 @@ public static class CMSConfiguration
 
     #endregion
 
-    #region Instance Methods
+    #region Methods
     public static TableConfigurationsTable GetTableConfiguration(string TableName)
     {
         return TableConfigurations.Table.First(p => p.TableName == TableName);
@@ -748,7 +748,7 @@ public static class CMSConfiguration
         }
 
     }
-    #region Methods
+    #region Report
     /// <summary>
     /// Gets the reporting entries.
     /// </summary>
