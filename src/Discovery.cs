@@ -318,7 +318,7 @@ using System.IO;
             SqlConnection conn = new SqlConnection(Settings.SQLConnectionString);
             
             conn.Open();
-            string DataTypeTemp = "";
+            string displayColumnDataType = "";
             SqlCommand cmd = new SqlCommand("sp_columns", conn);
             cmd.CommandTimeout = Settings.SQLServerCommandTimeOut;
             cmd.CommandType = CommandType.StoredProcedure;
@@ -339,13 +339,13 @@ using System.IO;
                     if (displayColumn == null)
                     {
                         displayColumn = dr["COLUMN_NAME"].ToString();
-                        DataTypeTemp = dr["TYPE_NAME"].ToString();
+                        displayColumnDataType = dr["TYPE_NAME"].ToString();
                     }
 
                     if (dr["COLUMN_NAME"].ToString().ToLower().IndexOf("name") != -1)
                     {
                         displayColumn = dr["COLUMN_NAME"].ToString();
-                        DataTypeTemp = dr["TYPE_NAME"].ToString();
+                        displayColumnDataType = dr["TYPE_NAME"].ToString();
                         break;
                     }
                 }
@@ -354,13 +354,13 @@ using System.IO;
             if (displayColumn == null)
             {
                 displayColumn = dt.Rows[0]["COLUMN_NAME"].ToString();
-                DataTypeTemp = dt.Rows[0]["TYPE_NAME"].ToString();
+                displayColumnDataType = dt.Rows[0]["TYPE_NAME"].ToString();
             }
 
             cmd.Dispose();
             conn.Close();
             conn.Dispose();
-            DataType = DataTypeTemp;
+            DataType = displayColumnDataType;
             return displayColumn;
         }
 
