@@ -420,34 +420,34 @@ using System.IO;
                     view.Database = conn.Database;
                     first = false;
                 }
-                Column cTemp = new Column(dr["COLUMN_NAME"].ToString(), ref view);
-                cTemp.DataType = dr["TYPE_NAME"].ToString();
-                if (cTemp.DataType.ToLower().IndexOf("identity") != -1)
+                Column column = new Column(dr["COLUMN_NAME"].ToString(), ref view);
+                column.DataType = dr["TYPE_NAME"].ToString();
+                if (column.DataType.ToLower().IndexOf("identity") != -1)
                 {
-                    cTemp.Identity = true;
-                    cTemp.DataType = cTemp.DataType.Replace("identity", "").Trim();
+                    column.Identity = true;
+                    column.DataType = column.DataType.Replace("identity", "").Trim();
                 }
                 else
                 {
-                    cTemp.Identity = false;
+                    column.Identity = false;
                 }
-                cTemp.HasDefault = dr["COLUMN_DEF"].ToString() != "" ? true : false;
-                cTemp.Length = Convert.ToInt32(dr["LENGTH"]);
-                cTemp.Nullable = Convert.ToBoolean(dr["NULLABLE"].ToString() == "1" ? true : false);
+                column.HasDefault = dr["COLUMN_DEF"].ToString() != "" ? true : false;
+                column.Length = Convert.ToInt32(dr["LENGTH"]);
+                column.Nullable = Convert.ToBoolean(dr["NULLABLE"].ToString() == "1" ? true : false);
                 
                 if (dr["PRECISION"] != DBNull.Value)
                 {
-                    cTemp.Precision = Convert.ToInt32(dr["PRECISION"]);
+                    column.Precision = Convert.ToInt32(dr["PRECISION"]);
                 }
                 if (dr["SCALE"] != DBNull.Value)
                 {
-                    cTemp.Scale = Convert.ToInt32(dr["SCALE"]);
+                    column.Scale = Convert.ToInt32(dr["SCALE"]);
                 }
                 if (dr["RADIX"] != DBNull.Value)
                 {
-                    cTemp.Radix = Convert.ToInt32(dr["RADIX"]);
+                    column.Radix = Convert.ToInt32(dr["RADIX"]);
                 }
-                view.Columns.Add(cTemp);
+                view.Columns.Add(column);
             }
 
             cmd.Dispose();
@@ -488,27 +488,27 @@ using System.IO;
                     proc.Database = Settings.DatabaseName;
                     first = false;
                 }
-                Parameter pTemp = new Parameter(dr["COLUMN_NAME"].ToString(), ref proc);
-                pTemp.DataType = dr["TYPE_NAME"].ToString();
-                pTemp.DefaultValue = dr["COLUMN_DEF"].ToString();
-                pTemp.HasDefault = dr["COLUMN_DEF"].ToString() != "" ? true : false;
-                pTemp.Length = Convert.ToInt32(dr["LENGTH"]);
-                pTemp.Nullable = Convert.ToBoolean(dr["NULLABLE"].ToString() == "1" ? true : false);
+                Parameter parameter = new Parameter(dr["COLUMN_NAME"].ToString(), ref proc);
+                parameter.DataType = dr["TYPE_NAME"].ToString();
+                parameter.DefaultValue = dr["COLUMN_DEF"].ToString();
+                parameter.HasDefault = dr["COLUMN_DEF"].ToString() != "" ? true : false;
+                parameter.Length = Convert.ToInt32(dr["LENGTH"]);
+                parameter.Nullable = Convert.ToBoolean(dr["NULLABLE"].ToString() == "1" ? true : false);
                 if (dr["PRECISION"] != DBNull.Value)
                 {
-                    pTemp.Precision = Convert.ToInt32(dr["PRECISION"]);
+                    parameter.Precision = Convert.ToInt32(dr["PRECISION"]);
                 }
                 if (dr["SCALE"] != DBNull.Value)
                 {
-                    pTemp.Scale = Convert.ToInt32(dr["SCALE"]);
+                    parameter.Scale = Convert.ToInt32(dr["SCALE"]);
                 }
                 if (dr["RADIX"] != DBNull.Value)
                 {
-                    pTemp.Radix = Convert.ToInt32(dr["RADIX"]);
+                    parameter.Radix = Convert.ToInt32(dr["RADIX"]);
                 }
                 int direction = Convert.ToInt32(dr["COLUMN_TYPE"]);
-                pTemp.Direction = (ParamDirection)direction;
-                proc.Parameters.Add(pTemp);
+                parameter.Direction = (ParamDirection)direction;
+                proc.Parameters.Add(parameter);
             }
 
             cmd.Dispose();
