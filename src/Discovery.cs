@@ -576,18 +576,18 @@ using System.IO;
             ad.SelectCommand.CommandTimeout = Settings.SQLServerCommandTimeOut;
             DataTable dt = new DataTable("Views");
             ad.Fill(dt);
-            string[] tables = new string[dt.Rows.Count];
-            string tableNames = "";
-            for (int i = 0; i < tables.Length; i++)
+            string[] views = new string[dt.Rows.Count];
+            string viewNames = "";
+            for (int i = 0; i < views.Length; i++)
             {
                 if (Include(Settings.ExcludeViews, dt.Rows[i]["TABLE_NAME"].ToString()))
                 {
-                    tableNames = tableNames + EnclosedString((string)dt.Rows[i]["TABLE_SCHEMA"]) + "." + EnclosedString((string)dt.Rows[i]["TABLE_NAME"]) + "|";
+                    viewNames = viewNames + EnclosedString((string)dt.Rows[i]["TABLE_SCHEMA"]) + "." + EnclosedString((string)dt.Rows[i]["TABLE_NAME"]) + "|";
                 }
             }
 
-            tableNames = tableNames.Trim('|');
-            return tableNames.Split(new char[] { '|' }, StringSplitOptions.RemoveEmptyEntries);
+            viewNames = viewNames.Trim('|');
+            return viewNames.Split(new char[] { '|' }, StringSplitOptions.RemoveEmptyEntries);
         }
 
         /// <summary>
