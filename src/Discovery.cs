@@ -229,7 +229,7 @@ using System.IO;
             {
                 Column c = new Column(dr["Column_name"].ToString(), ref t);
                 c.DataType = dr["Type"].ToString();
-                c.Computed = dr["Computed"].ToString() == "no" ? false : true;
+                c.Computed = dr["Computed"].ToString() != "no";
                 t.Columns.Add(c);
             }
             //Grab data type (and other attributes that arn't provided by sp_help
@@ -267,9 +267,9 @@ using System.IO;
                 {
                     find.Identity = false;
                 }
-                find.HasDefault = dr["COLUMN_DEF"].ToString() != "" ? true : false;
+                find.HasDefault = dr["COLUMN_DEF"].ToString() != "";
                 find.Length = Convert.ToInt32(dr["LENGTH"]);
-                find.Nullable = Convert.ToBoolean(dr["NULLABLE"].ToString() == "1" ? true : false);
+                find.Nullable = dr["NULLABLE"].ToString() == "1";
                 if (dr["PRECISION"] != DBNull.Value)
                 {
                     find.Precision = Convert.ToInt32(dr["PRECISION"]);
@@ -431,9 +431,9 @@ using System.IO;
                 {
                     column.Identity = false;
                 }
-                column.HasDefault = dr["COLUMN_DEF"].ToString() != "" ? true : false;
+                column.HasDefault = dr["COLUMN_DEF"].ToString() != "";
                 column.Length = Convert.ToInt32(dr["LENGTH"]);
-                column.Nullable = Convert.ToBoolean(dr["NULLABLE"].ToString() == "1" ? true : false);
+                column.Nullable = dr["NULLABLE"].ToString() == "1";
                 
                 if (dr["PRECISION"] != DBNull.Value)
                 {
@@ -491,9 +491,9 @@ using System.IO;
                 Parameter parameter = new Parameter(dr["COLUMN_NAME"].ToString(), ref proc);
                 parameter.DataType = dr["TYPE_NAME"].ToString();
                 parameter.DefaultValue = dr["COLUMN_DEF"].ToString();
-                parameter.HasDefault = dr["COLUMN_DEF"].ToString() != "" ? true : false;
+                parameter.HasDefault = dr["COLUMN_DEF"].ToString() != "";
                 parameter.Length = Convert.ToInt32(dr["LENGTH"]);
-                parameter.Nullable = Convert.ToBoolean(dr["NULLABLE"].ToString() == "1" ? true : false);
+                parameter.Nullable = dr["NULLABLE"].ToString() == "1";
                 if (dr["PRECISION"] != DBNull.Value)
                 {
                     parameter.Precision = Convert.ToInt32(dr["PRECISION"]);
