@@ -506,8 +506,7 @@ using System.IO;
                 {
                     parameter.Radix = Convert.ToInt32(dr["RADIX"]);
                 }
-                int direction = Convert.ToInt32(dr["COLUMN_TYPE"]);
-                parameter.Direction = (ParamDirection)direction;
+                parameter.Direction = (ParamDirection)Convert.ToInt32(dr["COLUMN_TYPE"]);
                 proc.Parameters.Add(parameter);
             }
 

@@ -130,9 +130,8 @@ public static partial class SQLCMSDA
                     if (queryField.EndsWith("."+Columns[i]) || queryField.EndsWith(" " + Columns[i]))
                     {
                         //Add Param
-                        string pval = Values[i];
                         pkey = Utility.TransformToVariable("",StripSchema(qFields[j]),false);
-                        AddParameter(pkey, pval, dbTypes[j],ref cmd,ref FileNames,Table,PKValue,Columns[i]);
+                        AddParameter(pkey, Values[i], dbTypes[j],ref cmd,ref FileNames,Table,PKValue,Columns[i]);
                         break;
                     }
                 }
@@ -186,8 +185,7 @@ public static partial class SQLCMSDA
                 case DbType.DateTime2:
                     long seconds = 0;
                     Int64.TryParse(ParameterValue, out seconds);
-                    DateTime dt = seconds.UnixTimeStampToDateTime();
-                    Command.Parameters.Add(new SqlParameter("@" + ParameterName, dt));
+                    Command.Parameters.Add(new SqlParameter("@" + ParameterName, seconds.UnixTimeStampToDateTime()));
                     break;
                 case DbType.DateTimeOffset:
                     string[] splitArray = ParameterValue.Split(new char[] { '|' });
@@ -207,14 +205,12 @@ public static partial class SQLCMSDA
                         sOffset=" " + sOffset;
                     }
                     DateTime dt2 = seconds2.UnixTimeStampToDateTime();
-                    DateTimeOffset offSet = DateTimeOffset.Parse(dt2.ToLongDateString() + " " + dt2.TimeOfDay.ToString() + sOffset);
-                    Command.Parameters.Add(new SqlParameter("@" + ParameterName, offSet));
+                    Command.Parameters.Add(new SqlParameter("@" + ParameterName, DateTimeOffset.Parse(dt2.ToLongDateString() + " " + dt2.TimeOfDay.ToString() + sOffset)));
                     break;
                 case DbType.Guid:
                     if (ParameterValue.Trim() != "")
                     {
-                        Guid g = new Guid(ParameterValue);
-                        Command.Parameters.Add(new SqlParameter("@" + ParameterName, g));
+                        Command.Parameters.Add(new SqlParameter("@" + ParameterName, new Guid(ParameterValue)));
                     }
                     else
                     {
@@ -244,8 +240,7 @@ public static partial class SQLCMSDA
                             }
                             else
                             {
-                                byte[] vals = GetBinaryFromTable(Table, PKValue, Column);
-                                Command.Parameters.Add(new SqlParameter("@" + ParameterName, vals));
+                                Command.Parameters.Add(new SqlParameter("@" + ParameterName, GetBinaryFromTable(Table, PKValue, Column)));
                             }
                         }
                         catch (Exception)
@@ -416,8 +411,7 @@ public static partial class SQLCMSDA
                             case DbType.DateTime2:
                                 long seconds = 0;
                                 Int64.TryParse(val.ToString(), out seconds);
-                                DateTime dt = seconds.UnixTimeStampToDateTime();
-                                val = dt;
+                                val = seconds.UnixTimeStampToDateTime();
                                 break;
                             case DbType.DateTimeOffset:
                                 string[] splitArray = val.ToString().Split(new char[] { '|' });
@@ -438,14 +432,12 @@ public static partial class SQLCMSDA
                                     sOffset = " " + sOffset;
                                 }
                                 DateTime dt2 = seconds2.UnixTimeStampToDateTime();
-                                DateTimeOffset offSet = DateTimeOffset.Parse(dt2.ToLongDateString() + " " + dt2.TimeOfDay.ToString() + sOffset);
-                                val = offSet;
+                                val = DateTimeOffset.Parse(dt2.ToLongDateString() + " " + dt2.TimeOfDay.ToString() + sOffset);
                                 break;
                             case DbType.Guid:
                                 if (val.ToString().Trim() != "")
                                 {
-                                    Guid g = new Guid(val.ToString().Trim());
-                                    val = g;
+                                    val = new Guid(val.ToString().Trim());
                                 }
                                 else
                                 {
@@ -692,9 +684,8 @@ public static partial class SQLCMSDA
                     if (queryField.EndsWith("." + Columns[i]) || queryField.EndsWith(" " + Columns[i]))
                     {
                         //Add Param
-                        string pval = Values[i];
                         pkey = Utility.TransformToVariable("", StripSchema(qFields[j]), false);
-                        AddParameter(pkey, pval, dbTypes[j],ref cmd,ref FileNames,Table,"",Columns[i]);
+                        AddParameter(pkey, Values[i], dbTypes[j],ref cmd,ref FileNames,Table,"",Columns[i]);
                         break;
                     }
                 }
@@ -748,9 +739,8 @@ public static partial class SQLCMSDA
                     if (queryField.EndsWith("." + Columns[i]) || queryField.EndsWith(" " + Columns[i]))
                     {
                         //Add Param
-                        string pval = Values[i];
                         pkey = Utility.TransformToVariable("", StripSchema(qFields[j]), false);
-                        AddParameter(pkey, pval, dbTypes[j],ref cmd,ref FileNames,Table,"",Columns[i]);
+                        AddParameter(pkey, Values[i], dbTypes[j],ref cmd,ref FileNames,Table,"",Columns[i]);
                     }
                 }
             }
