@@ -354,7 +354,7 @@ public static partial class SQLCMSDA
                             break;
                     }
                 }
-                p.Size = Convert.ToInt32(param.Size);
+                p.Size = size;
                 switch ((ParamDirection)param.ParameterDirection)
                 {
                     case ParamDirection.Input:
