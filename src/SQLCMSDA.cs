@@ -651,8 +651,8 @@ public static partial class SQLCMSDA
         {
             if (qFields[i].Trim().StartsWith("MT."))
             {
-                string primaryKey = qFields[i].ToString().Trim().Substring(3);
-                primaryKey=primaryKey.Replace("[", "").Replace("]", "");
+                string columnName = qFields[i].ToString().Trim().Substring(3);
+                columnName=columnName.Replace("[", "").Replace("]", "");
                 switch(dbTypes[i].ToLower())
                 {
                     case "text":
@@ -665,7 +665,7 @@ public static partial class SQLCMSDA
                         break;
                     default:
                         pkey = Utility.TransformToVariable("", StripSchema(qFields[i]), false);
-                        cmd.Parameters.Add(new SqlParameter("@WHERE_" + pkey,row[primaryKey]));
+                        cmd.Parameters.Add(new SqlParameter("@WHERE_" + pkey,row[columnName]));
                         break;
                 }
             }
