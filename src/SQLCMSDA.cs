@@ -651,7 +651,7 @@ public static partial class SQLCMSDA
         {
             if (qFields[i].Trim().StartsWith("MT."))
             {
-                string columnName = qFields[i].ToString().Trim().Substring(3);
+                string columnName = qFields[i].Trim().Substring(3);
                 columnName=columnName.Replace("[", "").Replace("]", "");
                 switch(dbTypes[i].ToLower())
                 {
