@@ -102,7 +102,7 @@ public static partial class SQLCMSDA
         SqlCommand cmd = new SqlCommand(Settings.ProcedurePrefix + Utility.TransformToVariable("",StripSchema(Table),false) + "Update", con);
         cmd.CommandTimeout = Settings.SQLServerCommandTimeOut;
         cmd.CommandType = System.Data.CommandType.StoredProcedure;
-        string pkey = "";
+        string paramName = "";
         string[] qFields = tableInfo.QueryFields.Split(new char[] { ',' });
         string[] dbTypes = tableInfo.DBTypes.Split(new char[] { ',' });
 
@@ -111,8 +111,8 @@ public static partial class SQLCMSDA
         {
             if (qFields[i].Replace("[", "").Replace("]", "").EndsWith("."+tableInfo.PrimaryKey))
             {
-                pkey = Utility.TransformToVariable("",StripSchema(qFields[i]),false);
-                cmd.Parameters.Add(new SqlParameter("@PK_" + pkey, PKValue));
+                paramName = Utility.TransformToVariable("",StripSchema(qFields[i]),false);
+                cmd.Parameters.Add(new SqlParameter("@PK_" + paramName, PKValue));
                 break;
             }
         }
@@ -130,8 +130,8 @@ public static partial class SQLCMSDA
                     if (queryField.EndsWith("."+Columns[i]) || queryField.EndsWith(" " + Columns[i]))
                     {
                         //Add Param
-                        pkey = Utility.TransformToVariable("",StripSchema(qFields[j]),false);
-                        AddParameter(pkey, Values[i], dbTypes[j],ref cmd,ref FileNames,Table,PKValue,Columns[i]);
+                        paramName = Utility.TransformToVariable("",StripSchema(qFields[j]),false);
+                        AddParameter(paramName, Values[i], dbTypes[j],ref cmd,ref FileNames,Table,PKValue,Columns[i]);
                         break;
                     }
                 }
@@ -639,7 +639,7 @@ public static partial class SQLCMSDA
         string[] dbTypes = tableInfo.DBTypes.Split(new char[] { ',' });
 
         //add where parameter for each where key
-        string pkey = "";
+        string paramName = "";
         DataTable dt = TableRowGetNoKey(Table, WHERE);
         if (dt.Rows.Count == 0)
         {
@@ -664,8 +664,8 @@ public static partial class SQLCMSDA
                         //do nothing
                         break;
                     default:
-                        pkey = Utility.TransformToVariable("", StripSchema(qFields[i]), false);
-                        cmd.Parameters.Add(new SqlParameter("@WHERE_" + pkey,row[columnName]));
+                        paramName = Utility.TransformToVariable("", StripSchema(qFields[i]), false);
+                        cmd.Parameters.Add(new SqlParameter("@WHERE_" + paramName,row[columnName]));
                         break;
                 }
             }
@@ -684,8 +684,8 @@ public static partial class SQLCMSDA
                     if (queryField.EndsWith("." + Columns[i]) || queryField.EndsWith(" " + Columns[i]))
                     {
                         //Add Param
-                        pkey = Utility.TransformToVariable("", StripSchema(qFields[j]), false);
-                        AddParameter(pkey, Values[i], dbTypes[j],ref cmd,ref FileNames,Table,"",Columns[i]);
+                        paramName = Utility.TransformToVariable("", StripSchema(qFields[j]), false);
+                        AddParameter(paramName, Values[i], dbTypes[j],ref cmd,ref FileNames,Table,"",Columns[i]);
                         break;
                     }
                 }
@@ -727,7 +727,7 @@ public static partial class SQLCMSDA
 
         //add columns
         string FileNames = "";
-        string pkey = "";
+        string paramName = "";
         for (int i = 0; i < Columns.Length; i++)
         {
             //find param in qFields
@@ -739,8 +739,8 @@ public static partial class SQLCMSDA
                     if (queryField.EndsWith("." + Columns[i]) || queryField.EndsWith(" " + Columns[i]))
                     {
                         //Add Param
-                        pkey = Utility.TransformToVariable("", StripSchema(qFields[j]), false);
-                        AddParameter(pkey, Values[i], dbTypes[j],ref cmd,ref FileNames,Table,"",Columns[i]);
+                        paramName = Utility.TransformToVariable("", StripSchema(qFields[j]), false);
+                        AddParameter(paramName, Values[i], dbTypes[j],ref cmd,ref FileNames,Table,"",Columns[i]);
                     }
                 }
             }
