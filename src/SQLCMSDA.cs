@@ -937,8 +937,8 @@ public static partial class SQLCMSDA
         if (tableDef != null)
         {
             //get tables, fields and primary key
-            string keyField = tableDef.PrimaryKey.Trim() == "" ? KeyField : tableDef.PrimaryKey;
-            return PagerGet(Table, tableDef.QueryTables, "MT.[" + keyField + "],MT.[" + KeyField + "],MT.[" + DisplayField + "]", keyField, "MT.[" + DisplayField + "]", WHERE, PageNumber, PageSize, out TotalRows);
+            string primaryKey = tableDef.PrimaryKey.Trim() == "" ? KeyField : tableDef.PrimaryKey;
+            return PagerGet(Table, tableDef.QueryTables, "MT.[" + primaryKey + "],MT.[" + KeyField + "],MT.[" + DisplayField + "]", primaryKey, "MT.[" + DisplayField + "]", WHERE, PageNumber, PageSize, out TotalRows);
         }
         else
         {
